@@ -63,6 +63,7 @@ namespace NordaVio.Mobile.Map
                     new[] { "0", "1", "2", "3" }, null, 
                     null, 
                     null,
+                    null,
                     FetchGoogleTile
                     );
             var newHttpLayer = new TileLayer(newHttpTileSource);
@@ -70,12 +71,10 @@ namespace NordaVio.Mobile.Map
             return  newHttpLayer; 
         }
 
-        private static byte[] FetchGoogleTile(Uri arg)
+        private static void FetchGoogleTile(HttpRequestMessage request)
         {
-            var client = new HttpClient();
-            client.DefaultRequestHeaders.TryAddWithoutValidation("Referer", "http://maps.google.com/");
-            client.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "Mozilla / 5.0(Windows; U; Windows NT 6.0; en - US; rv: 1.9.1.7) Gecko / 20091221 Firefox / 3.5.7");
-            return client.GetByteArrayAsync(arg).ConfigureAwait(false).GetAwaiter().GetResult();
+            request.Headers.TryAddWithoutValidation("Referer", "http://maps.google.com/");
+            request.Headers.TryAddWithoutValidation("User-Agent", "Mozilla / 5.0(Windows; U; Windows NT 6.0; en - US; rv: 1.9.1.7) Gecko / 20091221 Firefox / 3.5.7");
         }
     }
 }

@@ -10,6 +10,7 @@ using NordaVio.Mobile.Models.Trails;
 using NordaVio.Mobile.Services;
 using Mapsui.Geometries;
 using NordaVio.Mobile.Services.RequestProvider;
+using NordaVio.Mobile.Services.Settings;
 
 namespace NordaVio.Mobile.Services
 {
@@ -19,6 +20,8 @@ namespace NordaVio.Mobile.Services
 
         const string ApiUrlBase = "api/Trails?nelat=41.66037545718436&nelng=-81.39892558880452&swlat=41.632379274187514&swlng=-81.42248611279126&zoom=14";
         
+        private static string Backend => new SettingsService().BackendEndpoint;
+
         public TrailsDataStore()
         {
             items = new List<Trail>();
@@ -51,7 +54,7 @@ namespace NordaVio.Mobile.Services
           
         public async Task<Trail> GetItemAsync(int id)
         {
-            var url = "https://backend.example/api/Trails/" + id;
+            var url = Backend + "api/Trails/" + id;
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
 
             return await requestProvider.GetAsync<Trail>(url);
@@ -59,7 +62,7 @@ namespace NordaVio.Mobile.Services
 
         public async Task<Trail> GetTrailElevationAsync(int id)
         {
-            var url = "https://backend.example/api/Trails/" + id;
+            var url = Backend + "api/Trails/" + id;
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
             return await requestProvider.GetAsync<Trail>(url);
         }
@@ -68,7 +71,7 @@ namespace NordaVio.Mobile.Services
         {
 
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
-            var result = await requestProvider.GetAsync<RootObject>("https://geocode.arcgis.com/arcgis/rest/services/World/GeocodeServer/findAddressCandidates?singleLine="+ location + "&magicKey=" + magickey + "&f=json");
+            var result = await requestProvider.GetAsync<RootObject>(new SettingsService().GeocoderEndpoint + "findAddressCandidates?singleLine="+ location + "&magicKey=" + magickey + "&f=json");
             Mapsui.Geometries.Point point = new Mapsui.Geometries.Point(result.candidates[0].location.x, result.candidates[0].location.y);
 
             return point;
@@ -76,7 +79,7 @@ namespace NordaVio.Mobile.Services
 
         public async Task<IEnumerable<Trail>> GetItemsAsync(double lat, double lon, double minlat, double minlon, int zoom, bool forceRefresh = false)
         {
-            var url = "https://backend.example/api/Trails?nelat=" + minlat.ToString(CultureInfo.InvariantCulture) + "&nelng=" + lon.ToString(CultureInfo.InvariantCulture) + "&swlat=" + lat.ToString(CultureInfo.InvariantCulture) + "&swlng=" + minlon.ToString(CultureInfo.InvariantCulture) + "&zoom=" + zoom;
+            var url = Backend + "api/Trails?nelat=" + minlat.ToString(CultureInfo.InvariantCulture) + "&nelng=" + lon.ToString(CultureInfo.InvariantCulture) + "&swlat=" + lat.ToString(CultureInfo.InvariantCulture) + "&swlng=" + minlon.ToString(CultureInfo.InvariantCulture) + "&zoom=" + zoom;
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
 
             return  await requestProvider.GetAsync<System.Collections.ObjectModel.ObservableCollection<Trail>>(url);
@@ -84,7 +87,7 @@ namespace NordaVio.Mobile.Services
 
         public async Task<IEnumerable<Trail>> GetFavoritesAsync(string userid, string accesstoken)
         {
-            var url = "https://backend.example/api/favoriteMap?nelat=0&nelng=0&swlat=0&swlng=0&zoom=0&userid=" + userid;
+            var url = Backend + "api/favoriteMap?nelat=0&nelng=0&swlat=0&swlng=0&zoom=0&userid=" + userid;
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
 
             return await requestProvider.GetAsync<System.Collections.ObjectModel.ObservableCollection<Trail>>(url, accesstoken);
@@ -92,7 +95,7 @@ namespace NordaVio.Mobile.Services
 
         public async Task<IEnumerable<FavoritesData>> GetFavoriteAsync(string userid, int trailid, string accesstoken)
         {
-            var url = "https://backend.example/api/favoriteTrails?userid=" + userid + "&trailid=" + trailid;
+            var url = Backend + "api/favoriteTrails?userid=" + userid + "&trailid=" + trailid;
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
             return await requestProvider.GetAsync<System.Collections.ObjectModel.ObservableCollection<FavoritesData>>(url, accesstoken);
         }
@@ -100,7 +103,7 @@ namespace NordaVio.Mobile.Services
         public async Task<FavoritesData> SaveFavoriteAsync(int trailid, string userid, string accesstoken)
         {
             //api/favoriteTrails
-            var url = "https://backend.example/api/favoriteTrails";
+            var url = Backend + "api/favoriteTrails";
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
             var fav = new FavoritesData
             {
@@ -114,7 +117,7 @@ namespace NordaVio.Mobile.Services
         {
             //api/favoriteTrails/{UserId},{trailid}
             RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
-            var url = "https://backend.example/api/favoriteTrails/" + userid + "," + trailid;
+            var url = Backend + "api/favoriteTrails/" + userid + "," + trailid;
             await requestProvider.DeleteAsync(url, accesstoken);
         }
     }

@@ -17,7 +17,7 @@ namespace NordaVio.Mobile.Views
                 NameScope.SetNameScope(viewCell, nameScope);
 
                 var parentGrid = new Grid { Padding = new Thickness(0) };
-                nameScope.RegisterName("ParentGrid", parentGrid);
+                ((INameScope)nameScope).RegisterName("ParentGrid", parentGrid);
                 // A StyleId set elsewhere is kept; only an unset one takes the registered name.
                 if (parentGrid.StyleId == null)
                     parentGrid.StyleId = "ParentGrid";

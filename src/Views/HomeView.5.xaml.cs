@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 
 using NordaVio.Mobile.ViewModels;
-using NordaVio.Mobile.Abstractions;
 using NordaVio.Mobile.Models;
 using Mapsui.Projection;
 using Mapsui.Geometries;
@@ -13,13 +12,6 @@ namespace NordaVio.Mobile.Views
 {
     public partial class HomeView : ContentPage
     {
-        public HomeView()
-        {
-            BindingContext = new HomeViewModel();
-
-            InitializeComponent();
-        }
-
         private object LoadTrailTemplate()
         {
             var trailGrid = new Grid();
@@ -104,14 +96,6 @@ namespace NordaVio.Mobile.Views
             statLabel.SetBinding(Label.TextProperty, path, converter: converter);
             statLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
             return statLabel;
-        }
-
-        private IValueConverter FindConverter(string key)
-        {
-            object converter;
-            if (!Resources.TryGetValue(key, out converter) && Application.Current != null)
-                Application.Current.Resources.TryGetValue(key, out converter);
-            return converter as IValueConverter;
         }
     }
 }

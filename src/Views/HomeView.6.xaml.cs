@@ -1,26 +1,18 @@
 using System;
 using NordaVio.Mobile.Services;
 using NordaVio.Mobile.ViewModels;
-using NordaVio.Mobile.ViewModels.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NordaVio.Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeView : ContentPage
     {
-        ActivityListItemsViewModel _viewModel;
-
-        public HomeView()
+        /// <summary>
+        /// The trail row of a list: picture, name, location, length, climb, fall and loop.
+        /// </summary>
+        void SetTrailRowTemplate(ListView listView)
         {
-            InitializeComponent();
-
-            BindingContext = _viewModel = new ActivityListItemsViewModel();
-
-            next_button.SetDynamicResource(ImageButton.PaddingProperty, "ListItemPadding");
-
-            ListView listView = (ListView)this.FindByName("ItemsListView");
             listView.ItemTemplate = new DataTemplate(() =>
             {
                 var cell = new ViewCell();
@@ -28,7 +20,7 @@ namespace NordaVio.Mobile.Views
                 var parentGrid = new Grid();
                 parentGrid.StyleId = "ParentGrid";
                 var parentRow = new RowDefinition();
-                parentRow.SetBinding(RowDefinition.HeightProperty, new Binding("Width", source: listView, converter: (IValueConverter)this.Resources["ListviewWidthConverter"]));
+                parentRow.SetBinding(RowDefinition.HeightProperty, new Binding("Width", source: listView, converter: FindConverter("ListviewWidthConverter")));
                 parentGrid.RowDefinitions.Add(parentRow);
                 parentGrid.Padding = new Thickness(0);
 
@@ -45,7 +37,7 @@ namespace NordaVio.Mobile.Views
 
                 //App image grid
                 var mainAppImage = new Image();
-                mainAppImage.SetBinding(Image.SourceProperty, new Binding("id", converter: (IValueConverter)this.Resources["ImageConverter"]));
+                mainAppImage.SetBinding(Image.SourceProperty, new Binding("id", converter: FindConverter("ImageConverter")));
                 var activityImageGrid = new ContentView
                 {
                     Content = mainAppImage,
@@ -191,7 +183,7 @@ namespace NordaVio.Mobile.Views
                     FontSize = 13
                 };
                 Grid.SetColumn(loopValue, 7);
-                loopValue.SetBinding(Label.TextProperty, new Binding("loop", converter: (IValueConverter)this.Resources["BoolToYesNoConverter"]));
+                loopValue.SetBinding(Label.TextProperty, new Binding("loop", converter: FindConverter("BoolToYesNoConverter")));
                 loopValue.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
                 appDataGrid2.Children.Add(loopValue);
 
@@ -207,29 +199,6 @@ namespace NordaVio.Mobile.Views
 
                 return cell;
             });
-        }
-
-        public async void LoginPressed(object sender, EventArgs args)
-        {
-            var loginView = new LoginView();
-            var loginViewModel = new LoginViewModel();
-            loginView.BindingContext = loginViewModel;
-
-            await Navigation.PushModalAsync(loginView);
-        }
-
-        public async void SettingsPressed(object sender, EventArgs args)
-        {
-            var settingsListItemView = new SettingListItemsView();
-            var settingsListItemViewModel = new SettingListItemsViewModel();
-            settingsListItemView.BindingContext = settingsListItemViewModel;
-
-            await Navigation.PushAsync(settingsListItemView);
-        }
-
-        protected override void OnAppearing()
-        {
-            next_button.SetDynamicResource(ImageButton.PaddingProperty, "ListItemPadding");
         }
     }
 }

@@ -1,28 +1,9 @@
-using IdentityModel.OidcClient;
-using Mapsui.Geometries;
-using Mapsui.Layers;
-using Mapsui.Providers;
-using Mapsui.Rendering.Skia;
 using Mapsui.Projection;
-using Mapsui.Utilities;
-using Mapsui.Widgets;
-using Mapsui.Styles;
-using Mapsui.Widgets.Zoom;
-using Plugin.DeviceInfo;
-using Plugin.Geolocator;
-using Plugin.Geolocator.Abstractions;
-using SkiaSharp;
-using NordaVio.IO;
-using NordaVio.IO.Messages.ClientMessages;
-using NordaVio.Map;
-using NordaVio.Mobile.Exceptions;
-using NordaVio.Mobile.Messages;
-using NordaVio.Mobile.Pages;
-using NordaVio.Mobile.ViewModel;
-using NordaVio.Model;
-using NordaVio.Mobile.Services;
+using NordaVio.Mobile.Map;
+using NordaVio.Mobile.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using PointMapsui = Mapsui.Geometries.Point;
 
 namespace NordaVio.Mobile.Views
 {
@@ -32,8 +13,26 @@ namespace NordaVio.Mobile.Views
         #region constructors
         public HomeView()
         {
+            BindingContext = _viewModel = new HomeViewModel();
+
             InitializeComponent();
+
+            // The start area: the box of the trails the back end names first.
+            var startPosition = SphericalMercator.FromLonLat(-81.41070585079789, 41.64637736568594);
+
+            myMap.Map = MapHelpers.MapCreate(myMap.Map, startPosition);
+            myMap.Map.Home = n => n.CenterOnAndZoomTo(startPosition, n.Resolutions[14], 4000, Mapsui.Animations.Easing.CubicInOut);
+            _viewModel.MapControl = myMap;
+
+            ItemsListView.ItemTemplate = new DataTemplate(new TrailItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
+            SetTrailRowTemplate(FavoritesListView);
+            TracksListView.ItemTemplate = CreateActivityItemTemplate();
         }
         #endregion
+
+        private sealed partial class TrailItemTemplate
+        {
+            internal object[] parentValues;
+        }
     }
 }

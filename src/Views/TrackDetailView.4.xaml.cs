@@ -4,8 +4,10 @@ namespace NordaVio.Mobile.Views
 {
     public partial class TrackDetailView : ContentPage
     {
-        private sealed class TrailLengthTemplate
+        private sealed class ProfileSectionsTemplate
         {
+            internal TrackDetailView root;
+
             internal object LoadDataTemplate()
             {
                 double fontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));

@@ -1,4 +1,8 @@
 using NordaVio.Mobile.Behaviors;
+using NordaVio.Mobile.ViewModels;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using TouchTracking;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -8,11 +12,6 @@ namespace NordaVio.Mobile.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TrackDetailView : ContentPage
 	{
-		public TrackDetailView()
-		{
-			InitializeComponent();
-		}
-
 		private View CreateAmenitiesView(object amenitiesGrid)
 		{
 			var amenitiesLayout = new StackLayout();
@@ -73,6 +72,68 @@ namespace NordaVio.Mobile.Views
 			amenitiesLayout.Children.Add(amenitiesList);
 
 			return amenitiesLayout;
+		}
+
+		protected override void OnBindingContextChanged()
+		{
+			base.OnBindingContextChanged();
+			if (BindingContext is TrackDetailViewModel viewModel)
+			{
+				viewModel.MapControl = myMap;
+			}
+		}
+
+		float? touchX;
+
+		void OnTouchEffectAction(object sender, TouchActionEventArgs args)
+		{
+			var viewModel = (TrackDetailViewModel)BindingContext;
+			if (args.Type == TouchActionType.Pressed || args.Type == TouchActionType.Moved)
+			{
+				touchX = args.Location.X;
+				viewModel.RefreshElevationPnt(args.Location.X, chartView.Width);
+			}
+			else if (args.Type == TouchActionType.Released || args.Type == TouchActionType.Cancelled)
+			{
+				touchX = null;
+				viewModel.StopPoint();
+			}
+			canvasView.InvalidateSurface();
+		}
+
+		void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
+		{
+			var canvas = args.Surface.Canvas;
+			canvas.Clear();
+			if (touchX != null)
+			{
+				// The touched position as a line across the chart, in the canvas's pixels.
+				var x = (float)(touchX.Value * args.Info.Width / canvasView.Width);
+				using (var paint = new SKPaint { Color = SKColors.White, StrokeWidth = 2 })
+				{
+					canvas.DrawLine(x, 0, x, args.Info.Height, paint);
+				}
+			}
+		}
+
+		private object LoadAmenityItemTemplate()
+		{
+			return new ap.aq { parentValues = new object[] { this } }.LoadDataTemplate();
+		}
+
+		private sealed class SectionsTemplate
+		{
+			internal TrackDetailView root;
+
+			internal object LoadDataTemplate() => root.CreateAmenitiesView(AmenitiesGrid);
+		}
+
+		private sealed partial class ap
+		{
+			internal sealed partial class aq
+			{
+				internal object[] parentValues;
+			}
 		}
 
 		private static Label CreateAccentLabel()

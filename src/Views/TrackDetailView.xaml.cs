@@ -14,6 +14,7 @@ using SkiaSharp;
 using TouchTracking;
 using SkiaSharp.Views.Forms;
 using CarouselView.FormsPlugin.Abstractions;
+using Xamarin.Forms.Internals;
 
 namespace NordaVio.Mobile.Views
 {
@@ -33,6 +34,9 @@ namespace NordaVio.Mobile.Views
         public TrackDetailView()
         {
             InitializeComponent();
+            // The amenity rows find this page by name, as a XAML page would register it.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("TrackDetailPage", this);
         }
 
         /// <summary>
@@ -53,7 +57,7 @@ namespace NordaVio.Mobile.Views
             canvasView = profileCanvas;
 
             BackgroundColor = Color.Black;
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             ToolbarItems.Add(CreateToolbarItem("Share", ToolbarItemOrder.Primary, "ShareCommand"));
             ToolbarItems.Add(CreateToolbarItem("Base Maps", ToolbarItemOrder.Secondary, "ChangeBasemapCommand"));

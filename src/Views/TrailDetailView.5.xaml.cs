@@ -1,32 +1,94 @@
 using System;
 using System.Linq;
 using NordaVio.Mobile.Services;
-using NordaVio.Mobile.Services.Repository;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using TouchTracking;
 using NordaVio.Mobile.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace NordaVio.Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrailDetailView : ContentPage
     {
         public TrailDetailView()
         {
             InitializeComponent();
-            BindingContext = this;
+            // The amenity rows find this page by name, as a XAML page would register it.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("TrailDetailPage", this);
         }
 
-        protected async override void OnAppearing()
+        protected override void OnBindingContextChanged()
         {
-            System.Collections.Generic.IEnumerable<Models.Entities.NordaVioSegment> segments = await ((TrailDetailViewVM)BindingContext).GetSegments();
-            Models.Entities.NordaVioTrail trail = await new EntityRepository<Models.Entities.NordaVioTrail>().FindById(((TrailDetailViewVM)BindingContext).Trail.Id);
-            DateTime first = segments.First().NordaVioSegmentCoordinates.OrderBy(x => x.Time).First().Time;
-            DateTime last = segments.First().NordaVioSegmentCoordinates.OrderByDescending(x => x.Time).First().Time;
-            await CalculateLengthAndDuration(trail, first, last);
-            await CalculateElevation();
-            await ZoomMap();
+            base.OnBindingContextChanged();
+            if (BindingContext is TrailDetailViewModel viewModel)
+            {
+                viewModel.MapControl = myMap;
+            }
+        }
+
+        float? touchX;
+
+        void OnTouchEffectAction(object sender, TouchActionEventArgs args)
+        {
+            var viewModel = (TrailDetailViewModel)BindingContext;
+            if (args.Type == TouchActionType.Pressed || args.Type == TouchActionType.Moved)
+            {
+                touchX = args.Location.X;
+                viewModel.RefreshElevationPnt(args.Location.X, chartView.Width);
+            }
+            else if (args.Type == TouchActionType.Released || args.Type == TouchActionType.Cancelled)
+            {
+                touchX = null;
+                viewModel.StopPoint();
+            }
+            canvasView.InvalidateSurface();
+        }
+
+        void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
+        {
+            var canvas = args.Surface.Canvas;
+            canvas.Clear();
+            if (touchX != null)
+            {
+                // The touched position as a line across the chart, in the canvas's pixels.
+                var x = (float)(touchX.Value * args.Info.Width / canvasView.Width);
+                using (var paint = new SKPaint { Color = SKColors.White, StrokeWidth = 2 })
+                {
+                    canvas.DrawLine(x, 0, x, args.Info.Height, paint);
+                }
+            }
+        }
+
+        private DataTemplate CreateAmenityItemTemplate()
+        {
+            return new DataTemplate(new AmenityListTemplate.AmenityCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
+        }
+
+        private sealed class AmenitySectionTemplate
+        {
+            internal TrailDetailView root;
+
+            internal object LoadDataTemplate() => root.CreateAmenitiesSectionTemplate().CreateContent();
+        }
+
+        private sealed class ProfileSectionTemplate
+        {
+            internal TrailDetailView root;
+
+            internal object LoadDataTemplate() => CreateTrailItemTemplate().CreateContent();
+        }
+
+        private sealed partial class AmenityListTemplate
+        {
+            internal sealed partial class AmenityCellTemplate
+            {
+                internal object[] parentValues;
+            }
         }
 
         private static DataTemplate CreateTrailItemTemplate()

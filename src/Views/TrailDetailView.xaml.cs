@@ -92,7 +92,7 @@ namespace NordaVio.Mobile.Views
                 StyleId = "TrailDetailPage";
 
             BackgroundColor = Color.Black;
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var shareItem = new ToolbarItem { Text = "Share", Order = ToolbarItemOrder.Primary, Priority = 0 };
             shareItem.SetBinding(MenuItem.CommandProperty, "ShareCommand");

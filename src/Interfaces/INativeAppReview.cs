@@ -1,0 +1,10 @@
+namespace NordaVio.Mobile
+{
+    /// <summary>
+    /// Implemented by the platform head: opens the store's review page for the app.
+    /// </summary>
+    public interface INativeAppReview
+    {
+        void AppReview(string packageName);
+    }
+}

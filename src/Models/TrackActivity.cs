@@ -1,0 +1,7 @@
+namespace NordaVio.Mobile.Models
+{
+    public class TrackActivity
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+using Newtonsoft.Json;
+using NordaVio.Mobile.Helpers;
+using NordaVio.Mobile.Map;
+
+namespace NordaVio.Mobile.Models.Trails
+{
+    /// <summary>
+    /// A trail as the back end sends it. Lengths and elevations are meters; geom_3d and chart are
+    /// EWKB hex (chart carries the elevation profile with M as the distance along each line).
+    /// </summary>
+    public class Trail
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+        public string location { get; set; }
+        public double length { get; set; }
+        public double climb { get; set; }
+        public double fall { get; set; }
+        public double maxelevation { get; set; }
+        public double minelevation { get; set; }
+        public bool loop { get; set; }
+        public string tags { get; set; }
+        public string osm_ids { get; set; }
+        public string geom_3d { get; set; }
+        public string chart { get; set; }
+
+        private string imperialLengthText;
+        private string imperialClimbText;
+        private string imperialFallText;
+
+        [JsonIgnore]
+        public string imperialLength
+        {
+            get => imperialLengthText ?? (imperialLengthText = DistanceFormat.FormatFeetDistance(TrailHelper.GetDistanceFromWkxGeom(TrailHelper.GetWkxGeomWebMercator(geom_3d))));
+            set => imperialLengthText = value;
+        }
+
+        [JsonIgnore]
+        public string imperialClimb
+        {
+            get => imperialClimbText ?? (imperialClimbText = TrailHelper.GetImperialClimb(TrailHelper.GetWkxGeomWebMercator(geom_3d)));
+            set => imperialClimbText = value;
+        }
+
+        [JsonIgnore]
+        public string imperialFall
+        {
+            get => imperialFallText ?? (imperialFallText = TrailHelper.GetImperialFall(TrailHelper.GetWkxGeomWebMercator(geom_3d)));
+            set => imperialFallText = value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NordaVio.Mobile.Models
+{
+    public class country
+    {
+        public string name { get; set; }
+    }
+}
