@@ -100,8 +100,8 @@ namespace NordaVio.Example
 
         public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
         {
-            var userName = await TextScreen.Current.AskAsync("User name");
-            var password = await TextScreen.Current.AskAsync("Password", true);
+            var userName = await HeadlessPlatform.AskAsync("User name");
+            var password = await HeadlessPlatform.AskAsync("Password", true);
             // What submitting the authorize page's form sends: its hidden fields (the start address's query) and the two typed in.
             var fields = new Dictionary<string, string>();
             var query = new Uri(options.StartUrl).Query.TrimStart('?');

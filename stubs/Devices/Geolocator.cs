@@ -134,6 +134,9 @@ namespace Plugin.Geolocator
                 {
                     replayedFile = file;
                     nextLine = 0;
+                    // A phone stamps positions with the present: the file's times keep their gaps
+                    // but start now.
+                    shift = positions.Count > 0 ? DateTimeOffset.UtcNow - positions[0].Timestamp : TimeSpan.Zero;
                 }
 
                 session = new CancellationTokenSource();
@@ -186,10 +189,13 @@ namespace Plugin.Geolocator
                         nextLine = index + 1;
                     }
 
+                    positions[index].Timestamp += shift;
                     PositionChanged?.Invoke(this, new PositionEventArgs(positions[index]));
                 });
             }
         }
+
+        private TimeSpan shift;
 
         private static List<Position> ReadPositions(string file)
         {
