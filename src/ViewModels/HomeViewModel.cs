@@ -152,6 +152,7 @@ namespace NordaVio.Mobile.ViewModels
         #region Trails
         private void ScheduleTrailsReload()
         {
+
             if (reloadScheduled)
                 return;
             reloadScheduled = true;

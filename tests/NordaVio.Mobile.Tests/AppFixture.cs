@@ -57,8 +57,10 @@ namespace NordaVio.Mobile.Tests
         {
             HeadlessPlatform.Invoke(async () =>
             {
+                // This work itself counts among the loop's pending operations.
+                var own = HeadlessPlatform.Loop.PendingOperations;
                 action();
-                while (HeadlessPlatform.Loop.PendingOperations > 0)
+                while (HeadlessPlatform.Loop.PendingOperations > own)
                 {
                     await Task.Delay(10);
                 }
