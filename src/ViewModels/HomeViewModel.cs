@@ -152,7 +152,6 @@ namespace NordaVio.Mobile.ViewModels
         #region Trails
         private void ScheduleTrailsReload()
         {
-
             if (reloadScheduled)
                 return;
             reloadScheduled = true;
