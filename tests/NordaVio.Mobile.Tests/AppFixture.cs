@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -74,6 +75,21 @@ namespace NordaVio.Mobile.Tests
         {
             Run(() => new Services.NavigationService().NavigateToAsync<HomeViewModel>());
             return (HomeViewModel)TopPage.BindingContext;
+        }
+
+        /// <summary>
+        /// Opens a trail of the home page's list as a tap on its row does.
+        /// </summary>
+        public static TrailDetailViewModel OpenTrail(string name)
+        {
+            var home = Home();
+            Run(() => home.TrailTappedCommand.Execute(home.Trails.First(t => t.name == name)));
+            return (TrailDetailViewModel)TopPage.BindingContext;
+        }
+
+        public static IEnumerable<Element> Descendants(Element element)
+        {
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
         }
 
         public static void SignIn(string userName = "hiker", string password = "trails123")

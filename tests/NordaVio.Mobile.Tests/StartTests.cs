@@ -21,6 +21,8 @@ namespace NordaVio.Mobile.Tests
         [Fact]
         public void AppShowsHomeWithItsViewModelAndTheMapTab()
         {
+            HeadlessForms.HeadlessPlatform.Invoke(() => { new App(); });
+
             var navigation = Assert.IsType<NavigationPage>(Application.Current.MainPage);
             var home = Assert.IsType<HomeView>(navigation.RootPage);
             var viewModel = Assert.IsType<HomeViewModel>(home.BindingContext);
