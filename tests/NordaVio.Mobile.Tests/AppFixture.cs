@@ -56,16 +56,20 @@ namespace NordaVio.Mobile.Tests
         /// </summary>
         public static void Run(Action action, params string[] answers)
         {
-            HeadlessPlatform.Invoke(async () =>
+            var loop = HeadlessPlatform.Loop;
+            var next = 0;
+            loop.Run(action);
+            while (!loop.RunUntilSettled(TimeSpan.FromSeconds(30)))
             {
-                // This work itself counts among the loop's pending operations.
-                var own = HeadlessPlatform.Loop.PendingOperations;
-                action();
-                while (HeadlessPlatform.Loop.PendingOperations > own)
-                {
-                    await Task.Delay(10);
-                }
-            }, answers);
+                var prompt = HeadlessPlatform.WaitingPrompt ?? throw new TimeoutException("The app is still busy.");
+                Assert.True(next < answers.Length, "No answer for: " + prompt.Text);
+                prompt.Answer(answers[next++]);
+            }
+            var errors = loop.TakeErrors();
+            if (errors.Count > 0)
+            {
+                throw new AggregateException(errors);
+            }
         }
 
         /// <summary>
