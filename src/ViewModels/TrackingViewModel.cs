@@ -283,7 +283,7 @@ namespace NordaVio.Mobile.ViewModels
                     double dist = 0;
                     GPS lastPnt = null;
 
-                    if (CurrentHike.Points.Count > 1)
+                    if (CurrentHike.Points.Count > 0)
                     {
                         lastPnt = CurrentHike.Points[CurrentHike.Points.Count - 1];
                         dist = DistanceUtils.HaversineDistance(e.Position.Latitude, e.Position.Longitude, lastPnt.Latitude, lastPnt.Longitude);

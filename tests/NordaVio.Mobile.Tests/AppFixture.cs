@@ -65,6 +65,7 @@ namespace NordaVio.Mobile.Tests
                 Assert.True(next < answers.Length, "No answer for: " + prompt.Text);
                 prompt.Answer(answers[next++]);
             }
+            Assert.True(next == answers.Length, "Unasked: " + string.Join(", ", answers.Skip(next)));
             var errors = loop.TakeErrors();
             if (errors.Count > 0)
             {

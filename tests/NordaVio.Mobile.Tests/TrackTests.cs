@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using HeadlessForms;
+using NordaVio.Mobile.Helpers;
+using NordaVio.Mobile.Services.Settings;
+using NordaVio.Mobile.ViewModels;
+using Plugin.Geolocator;
+using Xunit;
+
+namespace NordaVio.Mobile.Tests
+{
+    [Collection("App")]
+    public class TrackTests
+    {
+        private readonly AppFixture app;
+
+        public TrackTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public void ARecordedWalkIsSavedReadBackAndDeleted()
+        {
+            // Four positions ten seconds apart, walking north.
+            var file = Path.GetTempFileName();
+            File.WriteAllLines(file, Enumerable.Range(0, 4).Select(i => $"2026-06-01T10:00:{i * 10:00}Z,{41.644 + i * 0.001},-81.409,{210 + i}"));
+            CrossGeolocator.PositionsFile = file;
+            CrossGeolocator.ReplayInterval = TimeSpan.FromMilliseconds(20);
+            AppFixture.SignIn();
+            var home = AppFixture.Home();
+            AppFixture.Run(() => home.TabCommand.Execute("Track"));
+
+            AppFixture.Run(() => home.trackingViewModel.StartStopTracking.Execute(null));
+            HeadlessPlatform.Loop.Pump(() => home.trackingViewModel.CurrentHike.Points.Count == 4, TimeSpan.FromSeconds(10));
+            Assert.Equal(DistanceFormat.FormatFeetDistance(DistanceUtils.HaversineDistance(41.644, -81.409, 41.647, -81.409)), home.trackingViewModel.DistanceLabelImperial);
+            Assert.Equal(2, home.MapControl.Map.Layers.Count(l => l.Name.StartsWith("GPS")));
+            AppFixture.Run(() => home.SaveTrack.Execute(null));
+
+            var save = Assert.IsType<SaveTrackViewModel>(AppFixture.TopPage.BindingContext);
+            Assert.False(home.trackingViewModel.IsTracking);
+            save.Track.name = "Ridge walk";
+            AppFixture.Run(() => save.SaveCommand.Execute(null), "OK");
+
+            home = Assert.IsType<HomeViewModel>(AppFixture.TopPage.BindingContext);
+            AppFixture.Run(() => home.TabCommand.Execute("Profile"));
+            var saved = home.SavedTracks.Single(t => t.name == "Ridge walk");
+            Assert.Equal(30, saved.Time);
+            Assert.Equal(DistanceUtils.HaversineDistance(41.644, -81.409, 41.647, -81.409), saved.imperialLength, 3);
+            Assert.Equal(saved.id.ToString(), new SettingsService().LastSavedTrackID);
+
+            AppFixture.Run(() => home.TrackTappedCommand.Execute(saved));
+            var detail = Assert.IsType<TrackDetailViewModel>(AppFixture.TopPage.BindingContext);
+            var section = Assert.Single(detail.Track.Sections);
+            Assert.Equal(100, section.Geometry.Points.Count);
+            Assert.NotEmpty(section.Amenities);
+            Assert.Equal("Hike", detail.Track.activity);
+
+            AppFixture.Run(() => detail.DeleteTrackCommand.Execute(null));
+            home = Assert.IsType<HomeViewModel>(AppFixture.TopPage.BindingContext);
+            AppFixture.Run(() => home.TabCommand.Execute("Profile"));
+            Assert.DoesNotContain(home.SavedTracks, t => t.name == "Ridge walk");
+        }
+
+        [Fact]
+        public void OnePositionIsTooFewToSave()
+        {
+            var home = AppFixture.Home();
+            home.trackingViewModel.CurrentHike.Points.Add(new Models.GPS { Latitude = 41.64, Longitude = -81.41, Timestamp = DateTime.UtcNow });
+
+            AppFixture.Run(() => home.SaveTrack.Execute(null), "OK");
+
+            Assert.Same(home, AppFixture.TopPage.BindingContext);
+        }
+    }
+}
