@@ -1,6 +1,5 @@
 using NordaVio.Mobile.Behaviors;
 using NordaVio.Mobile.ViewModels;
-using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using TouchTracking;
 using Xamarin.Forms;
@@ -103,17 +102,7 @@ namespace NordaVio.Mobile.Views
 
 		void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
 		{
-			var canvas = args.Surface.Canvas;
-			canvas.Clear();
-			if (touchX != null)
-			{
-				// The touched position as a line across the chart, in the canvas's pixels.
-				var x = (float)(touchX.Value * args.Info.Width / canvasView.Width);
-				using (var paint = new SKPaint { Color = SKColors.White, StrokeWidth = 2 })
-				{
-					canvas.DrawLine(x, 0, x, args.Info.Height, paint);
-				}
-			}
+			TrailDetailView.DrawTouchedPosition(args, touchX, canvasView.Width);
 		}
 
 		private object LoadAmenityItemTemplate()

@@ -51,12 +51,19 @@ namespace NordaVio.Mobile.Views
 
         void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
         {
+            DrawTouchedPosition(args, touchX, canvasView.Width);
+        }
+
+        /// <summary>
+        /// Draws the touched position (in the view's units) as a line across the profile chart.
+        /// </summary>
+        internal static void DrawTouchedPosition(SKPaintSurfaceEventArgs args, float? touchX, double viewWidth)
+        {
             var canvas = args.Surface.Canvas;
             canvas.Clear();
             if (touchX != null)
             {
-                // The touched position as a line across the chart, in the canvas's pixels.
-                var x = (float)(touchX.Value * args.Info.Width / canvasView.Width);
+                var x = (float)(touchX.Value * args.Info.Width / viewWidth);
                 using (var paint = new SKPaint { Color = SKColors.White, StrokeWidth = 2 })
                 {
                     canvas.DrawLine(x, 0, x, args.Info.Height, paint);
