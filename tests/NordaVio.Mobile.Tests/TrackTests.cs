@@ -20,6 +20,9 @@ namespace NordaVio.Mobile.Tests
             this.app = app;
         }
 
+        // Feet walked between two of the file's positions, heading north 0.001 degrees each.
+        static double Feet(int from, int to) => DistanceUtils.HaversineDistance(41.644 + from * 0.001, -81.409, 41.644 + to * 0.001, -81.409);
+
         [Fact]
         public void ARecordedWalkIsSavedReadBackAndDeleted()
         {
@@ -27,14 +30,19 @@ namespace NordaVio.Mobile.Tests
             var file = Path.GetTempFileName();
             File.WriteAllLines(file, Enumerable.Range(0, 4).Select(i => $"2026-06-01T10:00:{i * 10:00}Z,{41.644 + i * 0.001},-81.409,{210 + i}"));
             CrossGeolocator.PositionsFile = file;
-            CrossGeolocator.ReplayInterval = TimeSpan.FromMilliseconds(20);
+            // Slower than the 100 ms in which the app counts as settled, so a step can wait for a position.
+            CrossGeolocator.ReplayInterval = TimeSpan.FromMilliseconds(300);
             AppFixture.SignIn();
             var home = AppFixture.Home();
             AppFixture.Run(() => home.TabCommand.Execute("Track"));
 
+            // Walk, pause, walk on: two lines, the pause left out of the time.
+            AppFixture.Run(() => home.trackingViewModel.StartStopTracking.Execute(null));
+            HeadlessPlatform.Loop.Pump(() => home.trackingViewModel.CurrentHike.Points.Count == 2, TimeSpan.FromSeconds(10));
+            AppFixture.Run(() => home.trackingViewModel.StartStopTracking.Execute(null));
             AppFixture.Run(() => home.trackingViewModel.StartStopTracking.Execute(null));
             HeadlessPlatform.Loop.Pump(() => home.trackingViewModel.CurrentHike.Points.Count == 4, TimeSpan.FromSeconds(10));
-            Assert.Equal(DistanceFormat.FormatFeetDistance(DistanceUtils.HaversineDistance(41.644, -81.409, 41.647, -81.409)), home.trackingViewModel.DistanceLabelImperial);
+            Assert.Equal(DistanceFormat.FormatFeetDistance(Feet(0, 3)), home.trackingViewModel.DistanceLabelImperial);
             Assert.Equal(2, home.MapControl.Map.Layers.Count(l => l.Name.StartsWith("GPS")));
             AppFixture.Run(() => home.SaveTrack.Execute(null));
 
@@ -46,15 +54,15 @@ namespace NordaVio.Mobile.Tests
             home = Assert.IsType<HomeViewModel>(AppFixture.TopPage.BindingContext);
             AppFixture.Run(() => home.TabCommand.Execute("Profile"));
             var saved = home.SavedTracks.Single(t => t.name == "Ridge walk");
-            Assert.Equal(30, saved.Time);
-            Assert.Equal(DistanceUtils.HaversineDistance(41.644, -81.409, 41.647, -81.409), saved.imperialLength, 3);
+            Assert.Equal(10 + 10, saved.Time);
+            Assert.Equal(Feet(0, 1) + Feet(2, 3), saved.imperialLength, 3);
             Assert.Equal(saved.id.ToString(), new SettingsService().LastSavedTrackID);
 
             AppFixture.Run(() => home.TrackTappedCommand.Execute(saved));
             var detail = Assert.IsType<TrackDetailViewModel>(AppFixture.TopPage.BindingContext);
-            var section = Assert.Single(detail.Track.Sections);
-            Assert.Equal(100, section.Geometry.Points.Count);
-            Assert.NotEmpty(section.Amenities);
+            Assert.Equal(new[] { "Track Section 1 of 2", "Track Section 2 of 2" }, detail.Track.Sections.Select(s => s.Name));
+            Assert.Equal(100, detail.Track.Sections[0].Geometry.Points.Count);
+            Assert.NotEmpty(detail.Track.Sections[0].Amenities);
             Assert.Equal("Hike", detail.Track.activity);
 
             AppFixture.Run(() => detail.DeleteTrackCommand.Execute(null));
