@@ -105,27 +105,34 @@ namespace NordaVio.Mobile.ViewModels
         /// </summary>
         public override async Task InitializeAsync(object navigationData)
         {
-            MapControl.Map.Home(MapControl.Navigator);
-            if (navigationData is Suggestion suggestion)
+            try
             {
-                var lonLat = await new TrailsDataStore().GetLatLon(suggestion.text, suggestion.magicKey);
-                MapControl.Navigator.CenterOn(SphericalMercator.FromLonLat(lonLat.X, lonLat.Y));
+                MapControl.Map.Home(MapControl.Navigator);
+                if (navigationData is Suggestion suggestion)
+                {
+                    var lonLat = await new TrailsDataStore().GetLatLon(suggestion.text, suggestion.magicKey);
+                    MapControl.Navigator.CenterOn(SphericalMercator.FromLonLat(lonLat.X, lonLat.Y));
+                }
+                else if (navigationData is string tab)
+                {
+                    await ExecuteTabCommand(tab);
+                }
+                else if (navigationData is Trail trail)
+                {
+                    await ExecuteTabCommand("Track");
+                    trackingViewModel.Trail = trail;
+                    var feature = TrailHelper.LoadTrail(trail.geom_3d);
+                    var layer = new WritableLayer { Name = "Tracking Trail", Style = feature.Styles.FirstOrDefault() };
+                    layer.Add(feature);
+                    MapControl.Map.Layers.Add(layer);
+                    MapControl.Navigator.NavigateTo(MapHelpers.BufferExtent(feature.Geometry.BoundingBox, feature.Geometry.BoundingBox), ScaleMethod.Fit);
+                }
+                await ExecuteLoadItemsCommand();
             }
-            else if (navigationData is string tab)
+            catch (Exception ex)
             {
-                await ExecuteTabCommand(tab);
+                await Application.Current.MainPage.DisplayAlert("Alert", "Error: " + ex.Message, "OK");
             }
-            else if (navigationData is Trail trail)
-            {
-                await ExecuteTabCommand("Track");
-                trackingViewModel.Trail = trail;
-                var feature = TrailHelper.LoadTrail(trail.geom_3d);
-                var layer = new WritableLayer { Name = "Tracking Trail", Style = feature.Styles.FirstOrDefault() };
-                layer.Add(feature);
-                MapControl.Map.Layers.Add(layer);
-                MapControl.Navigator.NavigateTo(MapHelpers.BufferExtent(feature.Geometry.BoundingBox, feature.Geometry.BoundingBox), ScaleMethod.Fit);
-            }
-            await ExecuteLoadItemsCommand();
         }
 
         private async Task ExecuteTabCommand(string tab)
@@ -200,11 +207,18 @@ namespace NordaVio.Mobile.ViewModels
 
         private async void MapTapped(Mapsui.Geometries.Point worldPosition)
         {
-            var lonLat = SphericalMercator.ToLonLat(worldPosition.X, worldPosition.Y);
-            var trail = Trails.FirstOrDefault(t => MapHelpers.DoesGeometryIntersect(t.geom_3d, lonLat, ZoomLevel));
-            if (trail != null)
+            try
             {
-                await ExecuteTrailTappedCommand(trail);
+                var lonLat = SphericalMercator.ToLonLat(worldPosition.X, worldPosition.Y);
+                var trail = Trails.FirstOrDefault(t => MapHelpers.DoesGeometryIntersect(t.geom_3d, lonLat, ZoomLevel));
+                if (trail != null)
+                {
+                    await ExecuteTrailTappedCommand(trail);
+                }
+            }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("Alert", "Error: " + ex.Message, "OK");
             }
         }
 
