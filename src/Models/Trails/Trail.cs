@@ -24,28 +24,32 @@ namespace NordaVio.Mobile.Models.Trails
         public string geom_3d { get; set; }
         public string chart { get; set; }
 
+        private Wkx.Geometry geometry;
         private string imperialLengthText;
         private string imperialClimbText;
         private string imperialFallText;
 
+        // geom_3d decoded once for the statistics.
+        private Wkx.Geometry Geometry => geometry ?? (geometry = TrailHelper.GetWkxGeomWebMercator(geom_3d));
+
         [JsonIgnore]
         public string imperialLength
         {
-            get => imperialLengthText ?? (imperialLengthText = DistanceFormat.FormatFeetDistance(TrailHelper.GetDistanceFromWkxGeom(TrailHelper.GetWkxGeomWebMercator(geom_3d))));
+            get => imperialLengthText ?? (imperialLengthText = DistanceFormat.FormatFeetDistance(TrailHelper.GetDistanceFromWkxGeom(Geometry)));
             set => imperialLengthText = value;
         }
 
         [JsonIgnore]
         public string imperialClimb
         {
-            get => imperialClimbText ?? (imperialClimbText = TrailHelper.GetImperialClimb(TrailHelper.GetWkxGeomWebMercator(geom_3d)));
+            get => imperialClimbText ?? (imperialClimbText = TrailHelper.GetImperialClimb(Geometry));
             set => imperialClimbText = value;
         }
 
         [JsonIgnore]
         public string imperialFall
         {
-            get => imperialFallText ?? (imperialFallText = TrailHelper.GetImperialFall(TrailHelper.GetWkxGeomWebMercator(geom_3d)));
+            get => imperialFallText ?? (imperialFallText = TrailHelper.GetImperialFall(Geometry));
             set => imperialFallText = value;
         }
     }
