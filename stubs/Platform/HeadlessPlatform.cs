@@ -1,7 +1,6 @@
 // Stand-in for a phone's Xamarin.Forms platform (what Forms.Init does on Android), without any screen.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -19,6 +18,7 @@ namespace HeadlessForms
     {
         static readonly List<Prompt> _prompts = new List<Prompt>();
         static readonly object _subscriber = new object();
+        static HttpTracker _httpTracker;
 
         public static MainLoop Loop { get; private set; }
 
@@ -53,7 +53,7 @@ namespace HeadlessForms
             Loop = new MainLoop();
             Loop.IsWaitingForAnswer = () => WaitingPrompt != null;
             Loop.Idle = EnableApplication;
-            DiagnosticListener.AllListeners.Subscribe(new HttpTracker(Loop));
+            _httpTracker = new HttpTracker(Loop);
             Device.PlatformServices = new PlatformServices(Loop);
             Device.Info = new HeadlessDeviceInfo();
             Device.SetFlags(new string[0]);

@@ -58,7 +58,7 @@ namespace NordaVio.Mobile.Tests
         {
             var loop = HeadlessPlatform.Loop;
             var next = 0;
-            loop.Run(action);
+            var task = loop.Run(action);
             while (!loop.RunUntilSettled(TimeSpan.FromSeconds(30)))
             {
                 var prompt = HeadlessPlatform.WaitingPrompt ?? throw new TimeoutException("The app is still busy.");
@@ -66,6 +66,10 @@ namespace NordaVio.Mobile.Tests
                 prompt.Answer(answers[next++]);
             }
             Assert.True(next == answers.Length, "Unasked: " + string.Join(", ", answers.Skip(next)));
+            if (task.IsFaulted)
+            {
+                throw task.Exception.GetBaseException();
+            }
             var errors = loop.TakeErrors();
             if (errors.Count > 0)
             {
