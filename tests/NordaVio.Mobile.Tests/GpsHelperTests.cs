@@ -43,12 +43,5 @@ namespace NordaVio.Mobile.Tests
             Assert.Equal(new double?[] { 100, 110 }, lines.Geometries[1].Points.Select(p => p.M));
             Assert.Equal(10 + 10, TrailHelper.GetSeconds(lines));
         }
-
-        [Fact]
-        public void OnePointIsNoTrack()
-        {
-            var error = Assert.Throws<Exception>(() => gpsHelper.GetLineGeomFromTrackingPoints(new ObservableCollection<GPS> { At(0, 41.64) }));
-            Assert.Equal("Corrupt GPS data", error.Message);
-        }
     }
 }

@@ -62,10 +62,16 @@ namespace NordaVio.Mobile.Tests
         {
             var settings = OpenSettings();
 
-            settings.DefaultBasemap = "USGS Topo";
+            try
+            {
+                settings.DefaultBasemap = "USGS Topo";
 
-            Assert.Equal("Basemap:USGS Topo", AppFixture.Home().MapControl.Map.Layers.First().Name);
-            settings.DefaultBasemap = "Open Street Map";
+                Assert.Equal("Basemap:USGS Topo", AppFixture.Home().MapControl.Map.Layers.First().Name);
+            }
+            finally
+            {
+                settings.DefaultBasemap = "Open Street Map";
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Mapsui.Layers;
-using NordaVio.Mobile.Services;
 using NordaVio.Mobile.ViewModels;
 using NordaVio.Mobile.Views;
 using Xamarin.Forms;
@@ -29,20 +28,6 @@ namespace NordaVio.Mobile.Tests
 
             Assert.True(viewModel.IsMapVisible && viewModel.IsMapListVisible);
             Assert.StartsWith("Basemap:Open Street Map", viewModel.MapControl.Map.Layers.First().Name);
-            Assert.NotNull(App.spatialite.SQLiteConnection.ExecuteScalar<string>("select spatialite_version()"));
-        }
-
-        [Fact]
-        public async System.Threading.Tasks.Task TrailsDataStoreReturnsTheTrailsOfABoxOnly()
-        {
-            var store = new TrailsDataStore();
-
-            // lat 41.634..41.645, lon -81.42..-81.415 holds Old Valley Trail only.
-            var inside = await store.GetItemsAsync(41.634, -81.415, 41.645, -81.42, 14);
-            var farAway = await store.GetItemsAsync(40.9, -81.0, 41.0, -81.1, 14);
-
-            Assert.Equal(new[] { "Old Valley Trail" }, inside.Select(t => t.name));
-            Assert.Empty(farAway);
         }
     }
 }

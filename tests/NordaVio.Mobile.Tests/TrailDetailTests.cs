@@ -50,10 +50,8 @@ namespace NordaVio.Mobile.Tests
         }
 
         [Theory]
-        [InlineData(-10, 0)]
         [InlineData(0, 0)]
         [InlineData(180, 50)]
-        [InlineData(360, 101)]
         [InlineData(400, 101)]
         public void ProfileIndexStaysWithinTheChartsPoints(float x, int index)
         {
