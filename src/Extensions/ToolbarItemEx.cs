@@ -3,17 +3,36 @@ using Xamarin.Forms;
 namespace NordaVio.Mobile.Extensions
 {
     /// <summary>
-    /// A toolbar item that can be hidden through a binding.
+    /// A toolbar item that can be hidden through a binding: hidden, it leaves its page's
+    /// ToolbarItems, and shown again, it goes back.
     /// </summary>
     public class ToolbarItemEx : ToolbarItem
     {
         public static readonly BindableProperty IsVisibleProperty =
-            BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(ToolbarItemEx), true);
+            BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(ToolbarItemEx), true, propertyChanged: OnIsVisibleChanged);
 
         public bool IsVisible
         {
             get { return (bool)GetValue(IsVisibleProperty); }
             set { SetValue(IsVisibleProperty, value); }
+        }
+
+        private static void OnIsVisibleChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var item = (ToolbarItemEx)bindable;
+            var page = item.Parent as Page;
+            if (page == null)
+            {
+                return;
+            }
+            if ((bool)newValue && !page.ToolbarItems.Contains(item))
+            {
+                page.ToolbarItems.Add(item);
+            }
+            else if (!(bool)newValue)
+            {
+                page.ToolbarItems.Remove(item);
+            }
         }
     }
 }

@@ -426,9 +426,6 @@ namespace HeadlessForms
             var items = new List<string>();
             foreach (var item in page.ToolbarItems)
             {
-                var visible = item.GetType().GetProperty("IsVisible");
-                if (visible != null && visible.PropertyType == typeof(bool) && !(bool)visible.GetValue(item))
-                    continue;
                 var icon = (item.IconImageSource as FileImageSource)?.File;
                 var text = !string.IsNullOrEmpty(item.Text) ? item.Text
                     : !string.IsNullOrEmpty(item.Name) ? item.Name

@@ -66,5 +66,19 @@ namespace NordaVio.Mobile.Tests
             var detail = Assert.IsType<TrailDetailViewModel>(AppFixture.TopPage.BindingContext);
             Assert.Equal("Old Valley Trail", detail.Trail.name);
         }
+
+        [Fact]
+        public void TheToolbarHoldsTheItemsOfTheShownTab()
+        {
+            var home = AppFixture.Home();
+            var page = AppFixture.TopPage;
+
+            AppFixture.Run(() => home.TabCommand.Execute("Track"));
+            Assert.Equal(new[] { "save.png", null }, page.ToolbarItems.Select(i => (i.IconImageSource as Xamarin.Forms.FileImageSource)?.File));
+            Assert.Equal("Restart Tracking", page.ToolbarItems[1].Name);
+
+            AppFixture.Run(() => home.TabCommand.Execute("Map"));
+            Assert.Equal("search.png", ((Xamarin.Forms.FileImageSource)Assert.Single(page.ToolbarItems).IconImageSource).File);
+        }
     }
 }
