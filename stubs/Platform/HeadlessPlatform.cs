@@ -18,7 +18,6 @@ namespace HeadlessForms
     {
         static readonly List<Prompt> _prompts = new List<Prompt>();
         static readonly object _subscriber = new object();
-        static HttpTracker _httpTracker;
 
         public static MainLoop Loop { get; private set; }
 
@@ -53,7 +52,8 @@ namespace HeadlessForms
             Loop = new MainLoop();
             Loop.IsWaitingForAnswer = () => WaitingPrompt != null;
             Loop.Idle = EnableApplication;
-            _httpTracker = new HttpTracker(Loop);
+            // An event listener stays registered with the runtime until it is disposed.
+            new HttpTracker(Loop);
             Device.PlatformServices = new PlatformServices(Loop);
             Device.Info = new HeadlessDeviceInfo();
             Device.SetFlags(new string[0]);
