@@ -39,6 +39,8 @@ namespace NordaVio.Mobile.Tests
             AppFixture.Run(() => home.TabCommand.Execute("Profile"));
 
             Assert.Equal("3f2b8c1e-7a4d-4e9b-9c61-2d5e8f0a1b23", settings.AuthUserID);
+            // The expiry is read back with Convert.ToDateTime, which would shift a stored offset into local time.
+            Assert.DoesNotContain("+", settings.AuthRefreshTokenDate);
             Assert.True(home.IsLoggedIn);
             Assert.Equal("Happy Hiker", home.ProfileOutputText);
             var saved = home.SavedTracks.Single(t => t.id == track.id);
