@@ -12,9 +12,6 @@ namespace NordaVio.Mobile
 {
     public partial class App : Application
     {
-        /// <summary>
-        /// The app's spatialite database, in the app's data folder.
-        /// </summary>
         public static SpatialiteDatabase spatialite;
 
         public App()

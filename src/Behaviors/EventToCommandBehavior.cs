@@ -5,10 +5,6 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.Behaviors
 {
-    /// <summary>
-    /// Runs Command when the named event of the attached view fires. The command parameter is
-    /// CommandParameter, or else the event arguments passed through EventArgsConverter.
-    /// </summary>
     public class EventToCommandBehavior : Behavior<View>
     {
         public static readonly BindableProperty EventNameProperty =
@@ -16,9 +12,6 @@ namespace NordaVio.Mobile.Behaviors
 
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
-
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
 
         public static readonly BindableProperty EventArgsConverterProperty =
             BindableProperty.Create(nameof(EventArgsConverter), typeof(IValueConverter), typeof(EventToCommandBehavior));
@@ -36,12 +29,6 @@ namespace NordaVio.Mobile.Behaviors
         {
             get { return (ICommand)GetValue(CommandProperty); }
             set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
         }
 
         public IValueConverter EventArgsConverter
@@ -68,9 +55,7 @@ namespace NordaVio.Mobile.Behaviors
 
         private void OnEvent(object sender, object eventArgs)
         {
-            var parameter = CommandParameter
-                ?? EventArgsConverter?.Convert(eventArgs, typeof(object), null, null)
-                ?? eventArgs;
+            var parameter = EventArgsConverter?.Convert(eventArgs, typeof(object), null, null) ?? eventArgs;
             if (Command != null && Command.CanExecute(parameter))
             {
                 Command.Execute(parameter);

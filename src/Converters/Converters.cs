@@ -5,10 +5,6 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.Converters
 {
-    /// <summary>
-    /// The value converters the views name as resources; only InverseBoolConverter converts
-    /// back too.
-    /// </summary>
     public abstract class OneWayConverter : IValueConverter
     {
         public abstract object Convert(object value, Type targetType, object parameter, CultureInfo culture);

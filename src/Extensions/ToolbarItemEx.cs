@@ -2,10 +2,6 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.Extensions
 {
-    /// <summary>
-    /// A toolbar item that can be hidden through a binding: hidden, it leaves its page's
-    /// ToolbarItems, and shown again, it goes back.
-    /// </summary>
     public class ToolbarItemEx : ToolbarItem
     {
         public static readonly BindableProperty IsVisibleProperty =

@@ -2,9 +2,6 @@ using System;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A recorded position; StopPoint marks the last point before tracking was stopped.
-    /// </summary>
     public class GPS
     {
         public int ID { get; set; }
@@ -16,6 +13,7 @@ namespace NordaVio.Mobile.Models
         public double Heading { get; set; }
         public double Speed { get; set; }
         public DateTime Timestamp { get; set; }
+        // The last point before tracking was stopped.
         public bool StopPoint { get; set; }
     }
 }

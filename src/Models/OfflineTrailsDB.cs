@@ -2,10 +2,6 @@ using SQLite;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A trail of a territory kept on the phone for offline use; geom_3d is EWKB hex, stored in
-    /// the spatialite database as a geometry.
-    /// </summary>
     public class OfflineTrailsDB
     {
         [PrimaryKey]

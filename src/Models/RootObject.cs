@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// The geocoder's findAddressCandidates answer.
-    /// </summary>
     public class RootObject
     {
         public List<Candidate> candidates { get; set; }

@@ -1,12 +1,7 @@
-using Map = NordaVio.Mobile.Map;
 using Newtonsoft.Json;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A saved track of the signed-in user with its statistics, computed from its geometry:
-    /// imperialLength in feet, Time in seconds.
-    /// </summary>
     public class SavedTracks : track
     {
         private Wkx.Geometry geomWkx;

@@ -1,8 +1,5 @@
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A place suggested by the geocoder for a search text.
-    /// </summary>
     public class Suggestion
     {
         public string text { get; set; }

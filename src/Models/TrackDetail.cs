@@ -4,9 +4,6 @@ using NordaVio.Mobile.Models.Trails;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A saved track opened in the detail page, with its map feature and sections.
-    /// </summary>
     public class TrackDetail : track
     {
         public string TrailName { get; set; }

@@ -2,10 +2,6 @@ using System;
 
 namespace NordaVio.Mobile.Models
 {
-    /// <summary>
-    /// A recorded track as the back end stores it; geom is EWKB hex with Z the altitude and M the
-    /// seconds since the start.
-    /// </summary>
     public class track
     {
         public Guid id { get; set; }
@@ -17,6 +13,7 @@ namespace NordaVio.Mobile.Models
         public DateTime starttime { get; set; }
         public DateTime endtime { get; set; }
         public int? trailid { get; set; }
+        // EWKB hex: Z the altitude, M the seconds since the start.
         public string geom { get; set; }
     }
 }

@@ -6,15 +6,14 @@ using NordaVio.Mobile.Services.Settings;
 
 namespace NordaVio.Mobile.Services
 {
-    /// <summary>
-    /// Place suggestions from the geocoder for a search text.
-    /// </summary>
     public class ArcGISDataStore
     {
+        private static string Geocoder => new SettingsService().GeocoderEndpoint;
+
         public async Task<IEnumerable<Suggestion>> GetItemsAsync(string text)
         {
-            var requestProvider = new RequestProvider.RequestProvider();
-            var url = new SettingsService().GeocoderEndpoint + "suggest?text=" + Uri.EscapeDataString(text) + "&f=json";
+            var url = Geocoder + "suggest?text=" + Uri.EscapeDataString(text) + "&f=json";
+            RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
             var result = await requestProvider.GetAsync<SuggestResult>(url);
             return result.suggestions;
         }

@@ -7,10 +7,6 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.Services
 {
-    /// <summary>
-    /// Sign-in through OpenID Connect (authorization code with PKCE) in the platform's browser,
-    /// which the platform head registers as an IBrowser.
-    /// </summary>
     public class IdentityDataStore
     {
         private readonly OidcClient client;

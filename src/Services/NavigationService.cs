@@ -7,9 +7,6 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.Services
 {
-    /// <summary>
-    /// View model first navigation: the page of XxxViewModel is Views.XxxView.
-    /// </summary>
     public class NavigationService
     {
         public Task NavigateToAsync<TViewModel>() where TViewModel : ViewModelBase
@@ -22,9 +19,6 @@ namespace NordaVio.Mobile.Services
             return NavigateToAsync(typeof(TViewModel), parameter);
         }
 
-        /// <summary>
-        /// Removes every page below the current one.
-        /// </summary>
         public async Task RemoveBackStackAsync()
         {
             if (Application.Current.MainPage is NavigationPage navigationPage)

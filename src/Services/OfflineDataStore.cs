@@ -4,10 +4,6 @@ using Plugin.SpatialiteForms;
 
 namespace NordaVio.Mobile.Services
 {
-    /// <summary>
-    /// Keeps downloaded trails in the spatialite database: the OfflineTrailsDB table with a
-    /// geometry column built from each trail's geom_3d.
-    /// </summary>
     public class OfflineDataStore
     {
         public void SaveOfflineTrails(SpatialiteDatabase spatialite, IEnumerable<OfflineTrailsDB> trails)

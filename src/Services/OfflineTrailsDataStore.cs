@@ -6,15 +6,15 @@ using NordaVio.Mobile.Services.Settings;
 
 namespace NordaVio.Mobile.Services
 {
-    /// <summary>
-    /// The trails of a territory, 250 at a time from an offset.
-    /// </summary>
     public class OfflineTrailsDataStore
     {
+        private static string Backend => new SettingsService().BackendEndpoint;
+
         public async Task<IEnumerable<OfflineTrailsDB>> GetItemsAsync(string territory, int offset)
         {
-            var requestProvider = new RequestProvider.RequestProvider();
-            var url = new SettingsService().BackendEndpoint + "api/OfflineTrails?territory=" + Uri.EscapeDataString(territory) + "&offset=" + offset;
+            var url = Backend + "api/OfflineTrails?territory=" + Uri.EscapeDataString(territory) + "&offset=" + offset;
+            RequestProvider.RequestProvider requestProvider = new RequestProvider.RequestProvider();
+
             return await requestProvider.GetAsync<List<OfflineTrailsDB>>(url);
         }
     }

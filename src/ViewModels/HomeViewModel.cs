@@ -18,16 +18,12 @@ using Xamarin.Forms;
 
 namespace NordaVio.Mobile.ViewModels
 {
-    /// <summary>
-    /// The home page: trails of the map's visible area as a list and on the map, GPS tracking,
-    /// favorites and the profile with the saved tracks, one tab at a time.
-    /// </summary>
     public class HomeViewModel : ViewModelBase
     {
         // Below this zoom level the visible area holds too many trails to load.
         private const int MinimumTrailsZoom = 10;
 
-        private readonly SettingsService _settingsService = new SettingsService();
+        private SettingsService _settingsService;
         private MapControl mapControl;
         private bool reloadScheduled;
         private ObservableCollection<Trail> trails = new ObservableCollection<Trail>();
@@ -47,6 +43,7 @@ namespace NordaVio.Mobile.ViewModels
 
         public HomeViewModel()
         {
+            _settingsService = new SettingsService();
             Title = "Map";
             IsLoggedIn = !string.IsNullOrEmpty(_settingsService.AuthAccessToken) && !string.IsNullOrEmpty(_settingsService.AuthUserID);
             ExecuteTabCommand("Map");
@@ -54,9 +51,6 @@ namespace NordaVio.Mobile.ViewModels
 
         public TrackingViewModel trackingViewModel { get; } = new TrackingViewModel();
 
-        /// <summary>
-        /// The page's map, shared with the tracking view model; the trails follow its view.
-        /// </summary>
         public MapControl MapControl
         {
             get => mapControl;
@@ -70,20 +64,132 @@ namespace NordaVio.Mobile.ViewModels
         }
 
         #region Properties
-        public ObservableCollection<Trail> Trails { get => trails; set { trails = value; RaisePropertyChanged(() => Trails); } }
-        public ObservableCollection<Trail> FavoriteTrails { get => favoriteTrails; set { favoriteTrails = value; RaisePropertyChanged(() => FavoriteTrails); } }
-        public ObservableCollection<SavedTracks> SavedTracks { get => savedTracks; set { savedTracks = value; RaisePropertyChanged(() => SavedTracks); } }
-        public int SelectedTrail { get => selectedTrail; set { selectedTrail = value; RaisePropertyChanged(() => SelectedTrail); } }
-        public bool IsZoomedOutToFar { get => isZoomedOutToFar; set { isZoomedOutToFar = value; RaisePropertyChanged(() => IsZoomedOutToFar); } }
-        public bool IsLoggedIn { get => isLoggedIn; set { isLoggedIn = value; RaisePropertyChanged(() => IsLoggedIn); } }
-        public string ProfileOutputText { get => profileOutputText; set { profileOutputText = value; RaisePropertyChanged(() => ProfileOutputText); } }
-        public bool IsTrailsListVisible { get => isTrailsListVisible; set { isTrailsListVisible = value; RaisePropertyChanged(() => IsTrailsListVisible); } }
-        public bool IsMapVisible { get => isMapVisible; set { isMapVisible = value; RaisePropertyChanged(() => IsMapVisible); } }
-        public bool IsMapListVisible { get => isMapListVisible; set { isMapListVisible = value; RaisePropertyChanged(() => IsMapListVisible); } }
-        public bool IsTrackingVisible { get => isTrackingVisible; set { isTrackingVisible = value; RaisePropertyChanged(() => IsTrackingVisible); } }
-        public bool IsFavoritesVisible { get => isFavoritesVisible; set { isFavoritesVisible = value; RaisePropertyChanged(() => IsFavoritesVisible); } }
-        public bool IsProfileVisible { get => isProfileVisible; set { isProfileVisible = value; RaisePropertyChanged(() => IsProfileVisible); } }
-        public bool IsSearchVisible { get => isSearchVisible; set { isSearchVisible = value; RaisePropertyChanged(() => IsSearchVisible); } }
+        public ObservableCollection<Trail> Trails
+        {
+            get => trails;
+            set
+            {
+                trails = value;
+                RaisePropertyChanged(() => Trails);
+            }
+        }
+        public ObservableCollection<Trail> FavoriteTrails
+        {
+            get => favoriteTrails;
+            set
+            {
+                favoriteTrails = value;
+                RaisePropertyChanged(() => FavoriteTrails);
+            }
+        }
+        public ObservableCollection<SavedTracks> SavedTracks
+        {
+            get => savedTracks;
+            set
+            {
+                savedTracks = value;
+                RaisePropertyChanged(() => SavedTracks);
+            }
+        }
+        public int SelectedTrail
+        {
+            get => selectedTrail;
+            set
+            {
+                selectedTrail = value;
+                RaisePropertyChanged(() => SelectedTrail);
+            }
+        }
+        public bool IsZoomedOutToFar
+        {
+            get => isZoomedOutToFar;
+            set
+            {
+                isZoomedOutToFar = value;
+                RaisePropertyChanged(() => IsZoomedOutToFar);
+            }
+        }
+        public bool IsLoggedIn
+        {
+            get => isLoggedIn;
+            set
+            {
+                isLoggedIn = value;
+                RaisePropertyChanged(() => IsLoggedIn);
+            }
+        }
+        public string ProfileOutputText
+        {
+            get => profileOutputText;
+            set
+            {
+                profileOutputText = value;
+                RaisePropertyChanged(() => ProfileOutputText);
+            }
+        }
+        public bool IsTrailsListVisible
+        {
+            get => isTrailsListVisible;
+            set
+            {
+                isTrailsListVisible = value;
+                RaisePropertyChanged(() => IsTrailsListVisible);
+            }
+        }
+        public bool IsMapVisible
+        {
+            get => isMapVisible;
+            set
+            {
+                isMapVisible = value;
+                RaisePropertyChanged(() => IsMapVisible);
+            }
+        }
+        public bool IsMapListVisible
+        {
+            get => isMapListVisible;
+            set
+            {
+                isMapListVisible = value;
+                RaisePropertyChanged(() => IsMapListVisible);
+            }
+        }
+        public bool IsTrackingVisible
+        {
+            get => isTrackingVisible;
+            set
+            {
+                isTrackingVisible = value;
+                RaisePropertyChanged(() => IsTrackingVisible);
+            }
+        }
+        public bool IsFavoritesVisible
+        {
+            get => isFavoritesVisible;
+            set
+            {
+                isFavoritesVisible = value;
+                RaisePropertyChanged(() => IsFavoritesVisible);
+            }
+        }
+        public bool IsProfileVisible
+        {
+            get => isProfileVisible;
+            set
+            {
+                isProfileVisible = value;
+                RaisePropertyChanged(() => IsProfileVisible);
+            }
+        }
+        public bool IsSearchVisible
+        {
+            get => isSearchVisible;
+            set
+            {
+                isSearchVisible = value;
+                RaisePropertyChanged(() => IsSearchVisible);
+            }
+        }
         #endregion
 
         #region Commands
@@ -99,10 +205,6 @@ namespace NordaVio.Mobile.ViewModels
         public ICommand TrackTappedCommand => new Command<SavedTracks>(async (track) => await NavigationService.NavigateToAsync<TrackDetailViewModel>(track));
         #endregion
 
-        /// <summary>
-        /// Nothing: the start area; a Suggestion: centred on that place; "Profile": the Profile
-        /// tab; a Trail: the Track tab following that trail.
-        /// </summary>
         public override async Task InitializeAsync(object navigationData)
         {
             try

@@ -3,7 +3,6 @@ using NordaVio.Mobile.Map;
 using NordaVio.Mobile.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PointMapsui = Mapsui.Geometries.Point;
 
 namespace NordaVio.Mobile.Views
 {

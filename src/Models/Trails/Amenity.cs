@@ -4,10 +4,6 @@ using Newtonsoft.Json;
 
 namespace NordaVio.Mobile.Models.Trails
 {
-    /// <summary>
-    /// An amenity near a section; geom is EWKB hex. station and offset are set by the detail
-    /// pages from the nearest point of the section.
-    /// </summary>
     public class Amenity
     {
         private Feature feature;

@@ -6,10 +6,6 @@ using NordaVio.Mobile.Map;
 
 namespace NordaVio.Mobile.Models.Trails
 {
-    /// <summary>
-    /// One line of a trail or track: its profile (Geometry, Chart), its line with M as the
-    /// distance in feet (geom_4d), its map line (MapsuiGeom) and its amenities.
-    /// </summary>
     public class Section
     {
         private Feature feature;
@@ -22,6 +18,7 @@ namespace NordaVio.Mobile.Models.Trails
         public bool RightArrow { get; set; }
         public Chart Chart { get; set; }
         public Wkx.LineString Geometry { get; set; }
+        // M is the distance along the line in feet.
         public Wkx.LineString geom_4d { get; set; }
         public Mapsui.Geometries.LineString MapsuiGeom { get; set; }
         public List<Amenity> Amenities { get; set; } = new List<Amenity>();

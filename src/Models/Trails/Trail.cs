@@ -4,10 +4,6 @@ using NordaVio.Mobile.Map;
 
 namespace NordaVio.Mobile.Models.Trails
 {
-    /// <summary>
-    /// A trail as the back end sends it. Lengths and elevations are meters; geom_3d and chart are
-    /// EWKB hex (chart carries the elevation profile with M as the distance along each line).
-    /// </summary>
     public class Trail
     {
         public int id { get; set; }

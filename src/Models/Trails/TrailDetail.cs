@@ -3,10 +3,6 @@ using Mapsui.Providers;
 
 namespace NordaVio.Mobile.Models.Trails
 {
-    /// <summary>
-    /// A trail opened in the detail page: its map feature, its line with M as the distance in
-    /// feet (geom_4d), its statistics and its sections.
-    /// </summary>
     public class TrailDetail : Trail
     {
         public Feature Feature { get; set; }

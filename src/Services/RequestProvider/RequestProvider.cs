@@ -6,10 +6,6 @@ using Newtonsoft.Json;
 
 namespace NordaVio.Mobile.Services.RequestProvider
 {
-    /// <summary>
-    /// JSON over HTTP; a token, when given, goes in a bearer Authorization header. A failed
-    /// status throws an HttpRequestException.
-    /// </summary>
     public class RequestProvider
     {
         private static readonly HttpClient Client = new HttpClient();

@@ -5,10 +5,6 @@ using Newtonsoft.Json;
 
 namespace NordaVio.Mobile.Services.Settings
 {
-    /// <summary>
-    /// The app's settings, kept in settings.json in the app's data folder. Every instance reads
-    /// and writes the same values.
-    /// </summary>
     public class SettingsService
     {
         private static readonly object Sync = new object();

@@ -35,9 +35,6 @@ namespace NordaVio.Mobile.ViewModels.Base
             }
         }
 
-        /// <summary>
-        /// Called by the NavigationService with the navigation parameter once the page is shown.
-        /// </summary>
         public virtual Task InitializeAsync(object navigationData)
         {
             return Task.FromResult(false);
