@@ -3,18 +3,10 @@ namespace Mapsui.Animations
 {
     public class Easing
     {
-        public static readonly Easing CubicInOut = new Easing("CubicInOut");
+        public static readonly Easing CubicInOut = new Easing();
 
-        private readonly string name;
-
-        private Easing(string name)
+        private Easing()
         {
-            this.name = name;
-        }
-
-        public override string ToString()
-        {
-            return name;
         }
     }
 }

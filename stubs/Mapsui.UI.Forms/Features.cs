@@ -8,8 +8,6 @@ namespace Mapsui.Providers
     public interface IFeature
     {
         Geometry Geometry { get; set; }
-        ICollection<IStyle> Styles { get; }
-        IEnumerable<string> Fields { get; }
 
         /// <summary>
         /// Attribute value by name; null when the name was never set.
@@ -23,7 +21,6 @@ namespace Mapsui.Providers
 
         public Geometry Geometry { get; set; }
         public ICollection<IStyle> Styles { get; set; } = new List<IStyle>();
-        public IEnumerable<string> Fields => attributes.Keys;
 
         public object this[string key]
         {
@@ -34,12 +31,5 @@ namespace Mapsui.Providers
 
     public class Features : List<IFeature>
     {
-        public Features()
-        {
-        }
-
-        public Features(IEnumerable<IFeature> features) : base(features)
-        {
-        }
     }
 }

@@ -16,7 +16,6 @@ namespace Mapsui
 
         void NavigateTo(BoundingBox extent, ScaleMethod scaleMethod = ScaleMethod.Fit);
         void CenterOn(Point center);
-        void ZoomTo(double resolution);
         void CenterOnAndZoomTo(Point center, double resolution, long duration = 0, Easing easing = null);
     }
 

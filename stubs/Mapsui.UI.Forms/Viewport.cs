@@ -7,17 +7,9 @@ namespace Mapsui
     public interface IReadOnlyViewport
     {
         /// <summary>
-        /// A copy of the centre in map units.
-        /// </summary>
-        Point Center { get; }
-
-        /// <summary>
         /// Map units per pixel.
         /// </summary>
         double Resolution { get; }
-
-        double Width { get; }
-        double Height { get; }
 
         /// <summary>
         /// The visible area in map units, from centre, resolution and pixel size.
@@ -47,7 +39,6 @@ namespace Mapsui
 
         public event EventHandler ViewportChanged;
 
-        public Point Center => new Point(centerX, centerY);
         public double Resolution { get; private set; }
         public double Width { get; private set; }
         public double Height { get; private set; }

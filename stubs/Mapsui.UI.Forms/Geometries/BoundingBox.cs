@@ -22,21 +22,6 @@ namespace Mapsui.Geometries
         public double Height => MaxY - MinY;
         public Point Centroid => new Point((MinX + MaxX) / 2, (MinY + MaxY) / 2);
 
-        public bool Intersects(BoundingBox box)
-        {
-            return box != null && box.MinX <= MaxX && box.MaxX >= MinX && box.MinY <= MaxY && box.MaxY >= MinY;
-        }
-
-        public bool Contains(Point point)
-        {
-            return point != null && point.X >= MinX && point.X <= MaxX && point.Y >= MinY && point.Y <= MaxY;
-        }
-
-        public bool Contains(BoundingBox box)
-        {
-            return box != null && box.MinX >= MinX && box.MaxX <= MaxX && box.MinY >= MinY && box.MaxY <= MaxY;
-        }
-
         /// <summary>
         /// The smallest box holding both boxes; a null argument gives a copy of this box.
         /// </summary>
@@ -49,11 +34,6 @@ namespace Mapsui.Geometries
 
             return new BoundingBox(Math.Min(MinX, box.MinX), Math.Min(MinY, box.MinY),
                 Math.Max(MaxX, box.MaxX), Math.Max(MaxY, box.MaxY));
-        }
-
-        public override string ToString()
-        {
-            return $"BoundingBox({MinX}, {MinY}, {MaxX}, {MaxY})";
         }
     }
 }

@@ -6,10 +6,6 @@ namespace Mapsui.Geometries
 {
     public class Polygon : Geometry
     {
-        public Polygon()
-        {
-        }
-
         public Polygon(LinearRing exteriorRing, IEnumerable<LinearRing> interiorRings = null)
         {
             ExteriorRing = exteriorRing;
@@ -42,15 +38,6 @@ namespace Mapsui.Geometries
 
     public class MultiLineString : Geometry
     {
-        public MultiLineString()
-        {
-        }
-
-        public MultiLineString(IEnumerable<LineString> lineStrings)
-        {
-            LineStrings = new List<LineString>(lineStrings);
-        }
-
         public IList<LineString> LineStrings { get; set; } = new List<LineString>();
 
         public int NumGeometries => LineStrings.Count;
@@ -65,18 +52,7 @@ namespace Mapsui.Geometries
 
     public class MultiPolygon : Geometry
     {
-        public MultiPolygon()
-        {
-        }
-
-        public MultiPolygon(IEnumerable<Polygon> polygons)
-        {
-            Polygons = new List<Polygon>(polygons);
-        }
-
         public IList<Polygon> Polygons { get; set; } = new List<Polygon>();
-
-        public int NumGeometries => Polygons.Count;
 
         public override BoundingBox BoundingBox => JoinBoxes(Polygons);
 

@@ -19,10 +19,9 @@ namespace Mapsui.Geometries
         public IList<Point> Vertices { get; set; } = new List<Point>();
 
         /// <summary>
-        /// First and last vertex; both throw on a line without vertices.
+        /// The first vertex; throws on a line without vertices.
         /// </summary>
         public Point StartPoint => Vertices[0];
-        public Point EndPoint => Vertices[Vertices.Count - 1];
 
         public override BoundingBox BoundingBox
         {

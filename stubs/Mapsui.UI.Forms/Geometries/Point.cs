@@ -24,10 +24,5 @@ namespace Mapsui.Geometries
         {
             return Math.Sqrt((X - point.X) * (X - point.X) + (Y - point.Y) * (Y - point.Y));
         }
-
-        public override string ToString()
-        {
-            return $"Point({X}, {Y})";
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for Mapsui 2.x (not served here): Mapsui.Layers ILayer and BaseLayer.
-using Mapsui.Geometries;
 using Mapsui.Styles;
 
 namespace Mapsui.Layers
@@ -9,13 +8,7 @@ namespace Mapsui.Layers
         string Name { get; set; }
         IStyle Style { get; set; }
         bool Enabled { get; set; }
-        double Opacity { get; set; }
         bool IsMapInfoLayer { get; set; }
-
-        /// <summary>
-        /// The extent of the layer's data in map units; null when it has none.
-        /// </summary>
-        BoundingBox Envelope { get; }
     }
 
     public abstract class BaseLayer : ILayer
@@ -25,11 +18,5 @@ namespace Mapsui.Layers
         public bool Enabled { get; set; } = true;
         public double Opacity { get; set; } = 1;
         public bool IsMapInfoLayer { get; set; }
-        public abstract BoundingBox Envelope { get; }
-
-        public override string ToString()
-        {
-            return $"{GetType().Name} '{Name}'";
-        }
     }
 }

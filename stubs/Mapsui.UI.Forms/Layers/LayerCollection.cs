@@ -10,28 +10,6 @@ namespace Mapsui.Layers
         private readonly object sync = new object();
         private readonly List<ILayer> layers = new List<ILayer>();
 
-        public int Count
-        {
-            get
-            {
-                lock (sync)
-                {
-                    return layers.Count;
-                }
-            }
-        }
-
-        public ILayer this[int index]
-        {
-            get
-            {
-                lock (sync)
-                {
-                    return layers[index];
-                }
-            }
-        }
-
         public void Add(ILayer layer)
         {
             if (layer == null)
@@ -66,14 +44,6 @@ namespace Mapsui.Layers
             lock (sync)
             {
                 return layer != null && layers.Remove(layer);
-            }
-        }
-
-        public void Clear()
-        {
-            lock (sync)
-            {
-                layers.Clear();
             }
         }
 

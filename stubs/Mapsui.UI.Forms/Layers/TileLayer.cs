@@ -1,7 +1,6 @@
 // Stand-in for Mapsui 2.x (not served here): Mapsui.Layers.TileLayer over a BruTile tile source (not drawn).
 using System;
 using BruTile;
-using Mapsui.Geometries;
 
 namespace Mapsui.Layers
 {
@@ -14,14 +13,5 @@ namespace Mapsui.Layers
         }
 
         public ITileSource TileSource { get; }
-
-        public override BoundingBox Envelope
-        {
-            get
-            {
-                var extent = TileSource.Schema?.Extent;
-                return extent == null ? null : new BoundingBox(extent.Value.MinX, extent.Value.MinY, extent.Value.MaxX, extent.Value.MaxY);
-            }
-        }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Mapsui 2.x (not served here): Mapsui.Layers.WritableLayer, an in-memory feature layer.
 using System;
 using System.Collections.Generic;
-using Mapsui.Geometries;
 using Mapsui.Providers;
 
 namespace Mapsui.Layers
@@ -10,29 +9,6 @@ namespace Mapsui.Layers
     {
         private readonly object sync = new object();
         private readonly List<IFeature> features = new List<IFeature>();
-
-        /// <summary>
-        /// Raised by SignalDataChanged.
-        /// </summary>
-        public event EventHandler DataChanged;
-
-        public override BoundingBox Envelope
-        {
-            get
-            {
-                BoundingBox result = null;
-                foreach (var feature in GetFeatures())
-                {
-                    var box = feature.Geometry?.BoundingBox;
-                    if (box != null)
-                    {
-                        result = result == null ? box : result.Join(box);
-                    }
-                }
-
-                return result;
-            }
-        }
 
         public void Add(IFeature feature)
         {
@@ -66,9 +42,11 @@ namespace Mapsui.Layers
             }
         }
 
+        /// <summary>
+        /// Nothing is drawn, so nothing needs telling.
+        /// </summary>
         public void SignalDataChanged()
         {
-            DataChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

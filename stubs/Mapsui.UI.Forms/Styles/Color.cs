@@ -10,14 +10,11 @@ namespace Mapsui.Styles
         {
             { "Red", new[] { 255, 0, 0, 255 } },
             { "Green", new[] { 0, 128, 0, 255 } },
-            { "Blue", new[] { 0, 0, 255, 255 } },
             { "Cyan", new[] { 0, 255, 255, 255 } },
             { "Yellow", new[] { 255, 255, 0, 255 } },
             { "White", new[] { 255, 255, 255, 255 } },
             { "Black", new[] { 0, 0, 0, 255 } },
-            { "Gray", new[] { 128, 128, 128, 255 } },
-            { "Orange", new[] { 255, 165, 0, 255 } },
-            { "Transparent", new[] { 255, 255, 255, 0 } }
+            { "Gray", new[] { 128, 128, 128, 255 } }
         };
 
         public Color(int r, int g, int b, int a = 255)
@@ -39,15 +36,11 @@ namespace Mapsui.Styles
 
         // Each call gives a new instance, so changing one colour never changes another.
         public static Color Red => FromString("Red");
-        public static Color Green => FromString("Green");
-        public static Color Blue => FromString("Blue");
         public static Color Cyan => FromString("Cyan");
         public static Color Yellow => FromString("Yellow");
         public static Color White => FromString("White");
         public static Color Black => FromString("Black");
         public static Color Gray => FromString("Gray");
-        public static Color Orange => FromString("Orange");
-        public static Color Transparent => FromString("Transparent");
 
         /// <summary>
         /// A colour by name (case-insensitive), for the names above; others throw ArgumentException.
@@ -60,21 +53,6 @@ namespace Mapsui.Styles
             }
 
             return new Color(rgba[0], rgba[1], rgba[2], rgba[3]);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Color other && other.R == R && other.G == G && other.B == B && other.A == A;
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(R, G, B, A);
-        }
-
-        public override string ToString()
-        {
-            return $"Color({R}, {G}, {B}, {A})";
         }
     }
 }

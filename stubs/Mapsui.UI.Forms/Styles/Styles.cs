@@ -4,13 +4,11 @@ namespace Mapsui.Styles
     public interface IStyle
     {
         float Opacity { get; set; }
-        bool Enabled { get; set; }
     }
 
     public class Style : IStyle
     {
         public float Opacity { get; set; } = 1f;
-        public bool Enabled { get; set; } = true;
     }
 
     public class VectorStyle : Style
@@ -28,10 +26,6 @@ namespace Mapsui.Styles
 
     public class Pen
     {
-        public Pen()
-        {
-        }
-
         public Pen(Color color, double width = 1)
         {
             Color = color;
@@ -44,10 +38,6 @@ namespace Mapsui.Styles
 
     public class Brush
     {
-        public Brush()
-        {
-        }
-
         public Brush(Color color)
         {
             Color = color;
