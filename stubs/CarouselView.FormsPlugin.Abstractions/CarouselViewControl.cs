@@ -10,14 +10,12 @@ namespace CarouselView.FormsPlugin.Abstractions
 {
     public enum CarouselViewOrientation
     {
-        Horizontal,
-        Vertical
+        Horizontal
     }
 
     public enum IndicatorsShape
     {
-        Circle,
-        Square
+        Circle
     }
 
     public class CarouselViewControl : View
@@ -51,15 +49,6 @@ namespace CarouselView.FormsPlugin.Abstractions
 
         public static readonly BindableProperty CurrentPageIndicatorTintColorProperty = BindableProperty.Create(
             nameof(CurrentPageIndicatorTintColor), typeof(Color), typeof(CarouselViewControl), Color.Gray);
-
-        public static readonly BindableProperty IndicatorsTintColorProperty = BindableProperty.Create(
-            nameof(IndicatorsTintColor), typeof(Color), typeof(CarouselViewControl), Color.Silver);
-
-        public static readonly BindableProperty IsSwipingEnabledProperty = BindableProperty.Create(
-            nameof(IsSwipingEnabled), typeof(bool), typeof(CarouselViewControl), true);
-
-        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(
-            nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(CarouselViewControl), ScrollBarVisibility.Default);
 
         // Views already built, one per item, so paging back shows the same view again.
         private readonly Dictionary<object, View> views = new Dictionary<object, View>();
@@ -116,24 +105,6 @@ namespace CarouselView.FormsPlugin.Abstractions
         {
             get { return (Color)GetValue(CurrentPageIndicatorTintColorProperty); }
             set { SetValue(CurrentPageIndicatorTintColorProperty, value); }
-        }
-
-        public Color IndicatorsTintColor
-        {
-            get { return (Color)GetValue(IndicatorsTintColorProperty); }
-            set { SetValue(IndicatorsTintColorProperty, value); }
-        }
-
-        public bool IsSwipingEnabled
-        {
-            get { return (bool)GetValue(IsSwipingEnabledProperty); }
-            set { SetValue(IsSwipingEnabledProperty, value); }
-        }
-
-        public ScrollBarVisibility HorizontalScrollBarVisibility
-        {
-            get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); }
-            set { SetValue(HorizontalScrollBarVisibilityProperty, value); }
         }
 
         /// <summary>
