@@ -8,28 +8,10 @@ namespace ImageCircle.Forms.Plugin.Abstractions
         public static readonly BindableProperty BorderThicknessProperty = BindableProperty.Create(
             nameof(BorderThickness), typeof(float), typeof(CircleImage), 0f);
 
-        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(
-            nameof(BorderColor), typeof(Color), typeof(CircleImage), Color.White);
-
-        public static readonly BindableProperty FillColorProperty = BindableProperty.Create(
-            nameof(FillColor), typeof(Color), typeof(CircleImage), Color.Transparent);
-
         public float BorderThickness
         {
             get { return (float)GetValue(BorderThicknessProperty); }
             set { SetValue(BorderThicknessProperty, value); }
-        }
-
-        public Color BorderColor
-        {
-            get { return (Color)GetValue(BorderColorProperty); }
-            set { SetValue(BorderColorProperty, value); }
-        }
-
-        public Color FillColor
-        {
-            get { return (Color)GetValue(FillColorProperty); }
-            set { SetValue(FillColorProperty, value); }
         }
     }
 }
