@@ -23,7 +23,7 @@ namespace Wkx
         public double? Z { get; }
         public double? M { get; }
 
-        public override bool IsEmpty => !this.X.HasValue && !this.Y.HasValue;
+        public bool IsEmpty => !this.X.HasValue && !this.Y.HasValue;
 
         internal override IEnumerable<Point> GetPoints()
         {
@@ -44,8 +44,6 @@ namespace Wkx
 
         public List<Point> Points { get; } = new List<Point>();
 
-        public override bool IsEmpty => this.Points.Count == 0;
-
         internal override IEnumerable<Point> GetPoints()
         {
             return this.Points;
@@ -57,18 +55,12 @@ namespace Wkx
     /// </summary>
     public class Polygon : Geometry
     {
-        public Polygon()
-        {
-        }
-
         public Polygon(IEnumerable<LineString> rings)
         {
             this.Rings.AddRange(rings);
         }
 
         public List<LineString> Rings { get; } = new List<LineString>();
-
-        public override bool IsEmpty => this.Rings.Count == 0;
 
         internal override IEnumerable<Point> GetPoints()
         {
@@ -89,8 +81,6 @@ namespace Wkx
 
         public List<LineString> Geometries { get; } = new List<LineString>();
 
-        public override bool IsEmpty => this.Geometries.Count == 0;
-
         internal override IEnumerable<Point> GetPoints()
         {
             return this.Geometries.SelectMany(g => g.GetPoints());
@@ -99,18 +89,12 @@ namespace Wkx
 
     public class MultiPolygon : Geometry
     {
-        public MultiPolygon()
-        {
-        }
-
         public MultiPolygon(IEnumerable<Polygon> polygons)
         {
             this.Geometries.AddRange(polygons);
         }
 
         public List<Polygon> Geometries { get; } = new List<Polygon>();
-
-        public override bool IsEmpty => this.Geometries.Count == 0;
 
         internal override IEnumerable<Point> GetPoints()
         {
@@ -120,18 +104,7 @@ namespace Wkx
 
     public class GeometryCollection : Geometry
     {
-        public GeometryCollection()
-        {
-        }
-
-        public GeometryCollection(IEnumerable<Geometry> geometries)
-        {
-            this.Geometries.AddRange(geometries);
-        }
-
         public List<Geometry> Geometries { get; } = new List<Geometry>();
-
-        public override bool IsEmpty => this.Geometries.Count == 0;
 
         internal override IEnumerable<Point> GetPoints()
         {

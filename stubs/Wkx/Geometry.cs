@@ -43,8 +43,6 @@ namespace Wkx
             }
         }
 
-        public abstract bool IsEmpty { get; }
-
         internal abstract IEnumerable<Point> GetPoints();
 
         public static Geometry Deserialize<T>(string value) where T : IGeometrySerializer, new()

@@ -72,7 +72,7 @@ namespace Wkx
                 case LineString line:
                     return Factory.CreateLineString(ToSequence(line.Points, hasZ, hasM));
                 case Polygon polygon:
-                    if (polygon.IsEmpty)
+                    if (polygon.Rings.Count == 0)
                     {
                         return Factory.CreatePolygon();
                     }
@@ -85,9 +85,6 @@ namespace Wkx
                 case MultiPolygon multiPolygon:
                     return Factory.CreateMultiPolygon(
                         multiPolygon.Geometries.Select(g => (Nts.Polygon)Convert(g, hasZ, hasM)).ToArray());
-                case GeometryCollection collection:
-                    return Factory.CreateGeometryCollection(
-                        collection.Geometries.Select(g => Convert(g, hasZ, hasM)).ToArray());
                 default:
                     throw new NotSupportedException("Geometry type not supported: " + geometry.GetType().Name);
             }
@@ -141,18 +138,12 @@ namespace Wkx
                     return new Polygon(rings) { Dimension = DimensionOf(polygon.Shell.CoordinateSequence) };
                 case Nts.MultiLineString multiLine:
                     var lines = new MultiLineString(multiLine.Geometries.Select(g => (LineString)Convert(g)));
-                    lines.Dimension = lines.IsEmpty ? Dimension.XY : lines.Geometries[0].Dimension;
+                    lines.Dimension = lines.Geometries.Count == 0 ? Dimension.XY : lines.Geometries[0].Dimension;
                     return lines;
                 case Nts.MultiPolygon multiPolygon:
                     var polygons = new MultiPolygon(multiPolygon.Geometries.Select(g => (Polygon)Convert(g)));
-                    polygons.Dimension = polygons.IsEmpty ? Dimension.XY : polygons.Geometries[0].Dimension;
+                    polygons.Dimension = polygons.Geometries.Count == 0 ? Dimension.XY : polygons.Geometries[0].Dimension;
                     return polygons;
-                case Nts.MultiPoint _:
-                    throw new NotSupportedException("MultiPoint is not supported");
-                case Nts.GeometryCollection collection:
-                    var geometries = new GeometryCollection(collection.Geometries.Select(Convert));
-                    geometries.Dimension = geometries.IsEmpty ? Dimension.XY : geometries.Geometries[0].Dimension;
-                    return geometries;
                 default:
                     throw new NotSupportedException("Geometry type not supported: " + geometry.GeometryType);
             }
