@@ -44,9 +44,6 @@ namespace HeadlessForms
         /// <summary>Called on the loop when nothing is queued (like a frame being drawn); returns true when it did work.</summary>
         public Func<bool> Idle { get; set; }
 
-        /// <summary>Raised on the loop for an exception that escaped a callback (e.g. from an async void method).</summary>
-        public event Action<Exception> UnhandledException;
-
         public bool IsQuitting { get; private set; }
 
         public int PendingOperations => Volatile.Read(ref _pendingOperations);
@@ -251,7 +248,6 @@ namespace HeadlessForms
             {
                 lock (_gate)
                     _errors.Add(e);
-                UnhandledException?.Invoke(e);
                 return false;
             }
         }
@@ -299,7 +295,6 @@ namespace HeadlessForms
             {
                 lock (_gate)
                     _errors.Add(e);
-                UnhandledException?.Invoke(e);
             }
             return true;
         }

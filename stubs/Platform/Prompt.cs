@@ -9,7 +9,7 @@ namespace HeadlessForms
 {
     /// <summary>
     /// A dialog waiting for an answer: an alert (DisplayAlert), an action sheet (DisplayActionSheet)
-    /// or a question (TextScreen.AskAsync).
+    /// or a question (HeadlessPlatform.AskAsync).
     /// </summary>
     public class Prompt
     {

@@ -41,12 +41,6 @@ namespace HeadlessForms
 
         public TextWriter Output { get; }
 
-        /// <summary>Prints "? question"; the next input line answers it.</summary>
-        public Task<string> AskAsync(string question, bool secret = false)
-        {
-            return HeadlessPlatform.AskAsync(question, secret);
-        }
-
         /// <summary>Prints the screen, then runs commands until quit or the end of the input.</summary>
         public void Run()
         {
