@@ -20,7 +20,7 @@ namespace Backend
             return reader.Read(Convert.FromHexString(hex));
         }
 
-        // PostGIS-style EWKB (little endian, type | 0x80000000 Z | 0x40000000 M | 0x20000000 SRID).
+        // PostGIS-style EWKB (little endian, type | 0x80000000 Z | 0x40000000 M | 0x20000000 SRID) of a line or lines.
         public static string ToHex(Geometry geometry, bool z, bool m)
         {
             using (var stream = new MemoryStream())
@@ -37,12 +37,8 @@ namespace Backend
             uint type;
             switch (geometry)
             {
-                case Point _: type = 1; break;
                 case LineString _: type = 2; break;
-                case Polygon _: type = 3; break;
-                case MultiPoint _: type = 4; break;
                 case MultiLineString _: type = 5; break;
-                case MultiPolygon _: type = 6; break;
                 default: type = 7; break;
             }
             writer.Write((byte)1);
@@ -53,19 +49,8 @@ namespace Backend
             }
             switch (geometry)
             {
-                case Point point:
-                    WriteCoordinate(writer, point.Coordinate, z, m);
-                    break;
                 case LineString line:
                     WriteCoordinates(writer, line.Coordinates, z, m);
-                    break;
-                case Polygon polygon:
-                    writer.Write(1 + polygon.NumInteriorRings);
-                    WriteCoordinates(writer, polygon.ExteriorRing.Coordinates, z, m);
-                    foreach (var ring in polygon.InteriorRings)
-                    {
-                        WriteCoordinates(writer, ring.Coordinates, z, m);
-                    }
                     break;
                 default:
                     writer.Write(geometry.NumGeometries);

@@ -60,7 +60,6 @@ namespace Backend
                     ["token_endpoint"] = issuer + "/connect/token",
                     ["userinfo_endpoint"] = issuer + "/connect/userinfo",
                     ["jwks_uri"] = issuer + "/.well-known/jwks",
-                    ["end_session_endpoint"] = issuer + "/connect/endsession",
                     ["response_types_supported"] = new[] { "code" },
                     ["subject_types_supported"] = new[] { "public" },
                     ["id_token_signing_alg_values_supported"] = new[] { "RS256" },
@@ -83,13 +82,6 @@ namespace Backend
                 });
             });
 
-            app.MapGet("/connect/authorize", (HttpContext context) =>
-            {
-                var fields = FormFields.ToDictionary(f => f, f => (string)context.Request.Query[f]);
-                var problem = CheckRequest(fields);
-                return problem != null ? Results.BadRequest(problem) : Page(context, fields, null, false);
-            });
-
             app.MapPost("/connect/authorize", async (HttpContext context) =>
             {
                 var form = await context.Request.ReadFormAsync();
@@ -103,7 +95,7 @@ namespace Backend
                 var user = users.FirstOrDefault(u => string.Equals(u.username, username, StringComparison.OrdinalIgnoreCase) && u.password == form["password"]);
                 if (user == null)
                 {
-                    return Page(context, fields, username, true);
+                    return Page(context, fields, username);
                 }
                 var now = Now();
                 var code = NewHandle();
@@ -131,10 +123,6 @@ namespace Backend
                 var form = await context.Request.ReadFormAsync();
                 context.Response.Headers["Cache-Control"] = "no-store";
                 string clientId = form["client_id"];
-                if (string.IsNullOrEmpty(clientId))
-                {
-                    clientId = BasicClientId(context);
-                }
                 string grantType = form["grant_type"];
                 Grant grant;
                 if (grantType == "authorization_code")
@@ -170,16 +158,6 @@ namespace Backend
                     return Results.Unauthorized();
                 }
                 return Results.Json(new { sub = user.id, name = user.name, preferred_username = user.username });
-            });
-
-            app.MapGet("/connect/endsession", (string post_logout_redirect_uri, string state) =>
-            {
-                if (string.IsNullOrEmpty(post_logout_redirect_uri))
-                {
-                    return Results.Content("<!DOCTYPE html><html><body><p>You are signed out.</p></body></html>", "text/html");
-                }
-                var location = post_logout_redirect_uri + (string.IsNullOrEmpty(state) ? string.Empty : "?state=" + Uri.EscapeDataString(state));
-                return Results.Redirect(location);
             });
         }
 
@@ -249,14 +227,12 @@ namespace Backend
             return null;
         }
 
-        private static IResult Page(HttpContext context, Dictionary<string, string> fields, string username, bool failed)
+        // The sign-in page again after a wrong user name or password.
+        private static IResult Page(HttpContext context, Dictionary<string, string> fields, string username)
         {
             var html = new StringBuilder();
             html.Append("<!DOCTYPE html>\n<html>\n<head><meta charset=\"utf-8\"><title>Sign in</title></head>\n<body>\n<h1>Sign in to NordaVio</h1>\n");
-            if (failed)
-            {
-                html.Append("<p class=\"error\">Invalid user name or password.</p>\n");
-            }
+            html.Append("<p class=\"error\">Invalid user name or password.</p>\n");
             html.Append("<form method=\"post\" action=\"" + WebUtility.HtmlEncode(context.Request.PathBase + context.Request.Path) + "\">\n");
             html.Append("<label>User name <input type=\"text\" name=\"username\" value=\"" + WebUtility.HtmlEncode(username ?? string.Empty) + "\"></label>\n");
             html.Append("<label>Password <input type=\"password\" name=\"password\"></label>\n");
@@ -330,24 +306,6 @@ namespace Backend
         private static IResult Error(string error)
         {
             return Results.Json(new { error }, statusCode: StatusCodes.Status400BadRequest);
-        }
-
-        private static string BasicClientId(HttpContext context)
-        {
-            string header = context.Request.Headers["Authorization"];
-            if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            try
-            {
-                var pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim()));
-                return Uri.UnescapeDataString(pair.Split(':')[0]);
-            }
-            catch (FormatException)
-            {
-                return null;
-            }
         }
 
         private static string Issuer(HttpContext context)
