@@ -5,9 +5,7 @@ namespace Plugin.DeviceInfo.Abstractions
 {
     public enum Platform
     {
-        Unknown,
-        Android,
-        iOS
+        Android
     }
 
     public interface IDeviceInfo

@@ -30,10 +30,7 @@ namespace Xamarin.Essentials
 
     public enum NetworkAccess
     {
-        Unknown,
         None,
-        Local,
-        ConstrainedInternet,
         Internet
     }
 

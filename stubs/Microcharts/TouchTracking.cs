@@ -6,11 +6,9 @@ namespace TouchTracking
 {
     public enum TouchActionType
     {
-        Entered,
         Pressed,
         Moved,
         Released,
-        Exited,
         Cancelled
     }
 
