@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Mapsui;
@@ -37,12 +38,12 @@ namespace NordaVio.Mobile.Map
                         Outline =
                         {
                             Color = Mapsui.Styles.Color.FromString(color),
-                            Width = 3
+                            Width = width.Value
                         },
                         Line =
                         {
                             Color = Mapsui.Styles.Color.FromString(color),
-                            Width = 3
+                            Width = width.Value
                         }
                     }
                 };
@@ -274,8 +275,8 @@ namespace NordaVio.Mobile.Map
                         "select AsText(ST_Line_Interpolate_Point(GeometryN(GeomFromEWKB(?), ?), ?)) Point, null SegmentLength;";
                     var points = App.spatialite.SQLiteConnection.Query<ChartData>(pointSQLQuery, geom, i, fraction).FirstOrDefault().Point
                         .Replace("POINT ZM(", "").Replace(")", "").Split(' ');
-                    wkx.Points.Add(new Point(Convert.ToDouble(points[0]), Convert.ToDouble(points[1]),
-                        Convert.ToDouble(points[2]), lineLength * fraction));
+                    wkx.Points.Add(new Point(Convert.ToDouble(points[0], CultureInfo.InvariantCulture), Convert.ToDouble(points[1], CultureInfo.InvariantCulture),
+                        Convert.ToDouble(points[2], CultureInfo.InvariantCulture), lineLength * fraction));
                     j++;
                 }
 

@@ -144,7 +144,7 @@ namespace NordaVio.Mobile.Map
         {
             if (wkxGeom.GetType() == typeof(MultiLineString))
             {
-                double max = 0;
+                double max = double.MinValue;
                 foreach (LineString geom in (wkxGeom as MultiLineString).Geometries)
                 {
                     double? zMinElev = geom.Points.Max(s => s.Z);

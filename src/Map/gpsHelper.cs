@@ -93,6 +93,7 @@ namespace NordaVio.Mobile.Map
 
                 if (lines.Geometries.Count == 1)
                 {
+                    lines.Geometries[0].Srid = 4326;
                     return BitConverter.ToString(lines.Geometries.FirstOrDefault().SerializeByteArray<EwkbSerializer>()).Replace("-", string.Empty);
                 }
                 else if (lines.Geometries.Count > 1)

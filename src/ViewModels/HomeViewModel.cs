@@ -476,6 +476,8 @@ namespace NordaVio.Mobile.ViewModels
             if (Convert.ToDateTime(tokenDate) <= DateTime.Now.ToUniversalTime())
             {
                 var newTokens = await new IdentityDataStore().RefreshTokenAsync(_settingsService.AuthRefreshToken);
+                if (newTokens.IsError)
+                    return;
                 _settingsService.AuthAccessToken = newTokens.AccessToken;
                 _settingsService.AuthRefreshToken = newTokens.RefreshToken;
                 _settingsService.AuthRefreshTokenDate = newTokens.AccessTokenExpiration.ToUniversalTime().ToString();

@@ -229,7 +229,8 @@ namespace NordaVio.Mobile.ViewModels
         async Task ExecuteDownloadTerritoryCommand()
         {
             try {
-                if (SelectedTerritory != null)
+                var territory = SelectedTerritory;
+                if (territory != null)
                 {
 
                     var TerritoryTrails = new ObservableCollection<OfflineTrailsDB>();
@@ -240,7 +241,7 @@ namespace NordaVio.Mobile.ViewModels
 
                     while (amtReturned == 250)
                     {
-                        var n = new ObservableCollection<OfflineTrailsDB>(await ot.GetItemsAsync(SelectedTerritory.name, offset));
+                        var n = new ObservableCollection<OfflineTrailsDB>(await ot.GetItemsAsync(territory.name, offset));
                         amtReturned = n.Count();
                         offset += 250;
                         foreach (var n2 in n)
@@ -252,12 +253,12 @@ namespace NordaVio.Mobile.ViewModels
 
                     }
 
-                    StatusText = $"Saving {TerritoryTrails.Count} trails from {SelectedTerritory.name} to local storage.";
+                    StatusText = $"Saving {TerritoryTrails.Count} trails from {territory.name} to local storage.";
 
                     // Save Trails to SQlite
                     var offlineDataStore = new OfflineDataStore();
                     offlineDataStore.SaveOfflineTrails(App.spatialite, TerritoryTrails);
-                    StatusText = $"Finished saving {TerritoryTrails.Count} trails from {SelectedTerritory.name} to local storage.";
+                    StatusText = $"Finished saving {TerritoryTrails.Count} trails from {territory.name} to local storage.";
                 }
 
             }

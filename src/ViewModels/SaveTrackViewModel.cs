@@ -163,6 +163,8 @@ namespace NordaVio.Mobile.ViewModels
                 {
                     var idService = new IdentityDataStore();
                     var result = await idService.RefreshTokenAsync(_settingsService.AuthRefreshToken);
+                    if (result.IsError)
+                        return;
                     _settingsService.AuthAccessToken = result.AccessToken;
                     _settingsService.AuthRefreshToken = result.RefreshToken;
                     _settingsService.AuthRefreshTokenDate = result.AccessTokenExpiration.ToUniversalTime().ToString();

@@ -45,7 +45,7 @@ namespace NordaVio.Mobile.ViewModels
         {
             try
             {
-                if (text.Length > 3)
+                if (text?.Length > 3)
                 {
                     IsBusy = true;
 
@@ -65,9 +65,10 @@ namespace NordaVio.Mobile.ViewModels
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return;
+                Items.Clear();
+                await Application.Current.MainPage.DisplayAlert("Alert", "Error: " + ex.Message, "OK");
             }
             finally
             {

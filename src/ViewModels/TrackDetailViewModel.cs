@@ -154,6 +154,10 @@ namespace NordaVio.Mobile.ViewModels
             {
                 var identityDataStore = new IdentityDataStore();
                 var newTokens = await identityDataStore.RefreshTokenAsync(_settingsService.AuthRefreshToken);
+                if (newTokens.IsError)
+                {
+                    return;
+                }
                 _settingsService.AuthAccessToken = newTokens.AccessToken;
                 _settingsService.AuthRefreshToken = newTokens.RefreshToken;
                 _settingsService.AuthRefreshTokenDate = newTokens.AccessTokenExpiration.ToUniversalTime().ToString();
@@ -583,6 +587,7 @@ namespace NordaVio.Mobile.ViewModels
 
         private void GetDrivingDirections(string latlon, string location)
         {
+            location = Uri.EscapeDataString(location ?? string.Empty);
             string navigationUri = string.Empty;
             switch (Device.RuntimePlatform)
             {
@@ -611,6 +616,10 @@ namespace NordaVio.Mobile.ViewModels
             var result =
                 await Application.Current.MainPage.DisplayActionSheet("Choose Base Map", "Cancel", null,
                     new string[] { "Open Street Map", "Google Aerial", "USGS Topo" });
+            if (result == null || result == "Cancel")
+            {
+                return;
+            }
 
             var existingBasemap = MapControl.Map.Layers.FirstOrDefault(l => l.Name.StartsWith("Basemap:"));
             if (existingBasemap.Name != "Basemap:" + result)
@@ -749,7 +758,7 @@ namespace NordaVio.Mobile.ViewModels
             this.RefreshLayer(elevlayer, elevstyle, "Elevation Point", true);
             Distance =
                 "Distance: " + DistanceFormat.FormatDistance(
-                    Track.Sections[SelectedSection].Length * (pntIndex / 102d), _settingsService.UseMetricDistance);
+                    Track.Sections[SelectedSection].Length * ((pntIndex + 1) / 100d), _settingsService.UseMetricDistance);
             Elevation = "Elevation: " + string.Format("{0} " + unit,
                             Math.Round((double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value), 0);
             if (pntIndex != 0)

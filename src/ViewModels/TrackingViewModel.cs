@@ -222,6 +222,11 @@ namespace NordaVio.Mobile.ViewModels
                 {
                     if ((CrossDeviceInfo.Current.Platform == Platform.Android) || Geolocator.IsGeolocationEnabled)  // Only need to do this check on iOS
                     {
+                        // The clock runs from the first start of the recording.
+                        if (CurrentHike.Points.Count == 0)
+                        {
+                            CurrentHike.RecordedTimeStamp = DateTime.UtcNow;
+                        }
                         // High accuracy
                         Geolocator.DesiredAccuracy = 10; // Meters
                         Geolocator.PositionChanged += Geolocator_PositionChanged;
@@ -248,8 +253,9 @@ namespace NordaVio.Mobile.ViewModels
 
                 UserDialogs.Instance.Alert("Please ensure that geolocation is enabled and permissions are allowed for NordaVio to start a recording.", "Geolocation Disabled", "OK");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                UserDialogs.Instance.Alert("Error: " + ex.Message, "Alert", "OK");
             }
         }
 

@@ -186,6 +186,7 @@ namespace NordaVio.Mobile.ViewModels
             {
                 var dataStore = new IdentityDataStore();
                 RefreshTokenResult newTokens = await dataStore.RefreshTokenAsync(_settingsService.AuthRefreshToken);
+                if (newTokens.IsError) { return; }
                 _settingsService.AuthAccessToken = newTokens.AccessToken;
                 _settingsService.AuthRefreshToken = newTokens.RefreshToken;
                 _settingsService.AuthRefreshTokenDate = newTokens.AccessTokenExpiration.ToUniversalTime().ToString();
@@ -280,6 +281,7 @@ namespace NordaVio.Mobile.ViewModels
 
         private void GetDrivingDirections(string latlon, string location)
         {
+            location = Uri.EscapeDataString(location ?? string.Empty);
             string url = string.Empty;
             switch (Device.RuntimePlatform)
             {
@@ -297,7 +299,7 @@ namespace NordaVio.Mobile.ViewModels
         {
             if (Trail != null && Trail.name != null)
             {
-                await ShareHelper.ShareUri($"https://www.outdoor.example/Trails/Trail?name={Trail.id}_{Trail.location.Replace(' ', '_')}_{Trail.name.Replace(' ', '_')}", $"NordaVio trail: {Trail.name}");
+                await ShareHelper.ShareUri($"https://www.outdoor.example/Trails/Trail?name={Trail.id}_{Trail.location?.Replace(' ', '_')}_{Trail.name.Replace(' ', '_')}", $"NordaVio trail: {Trail.name}");
             }
         }
 
@@ -305,6 +307,7 @@ namespace NordaVio.Mobile.ViewModels
         private async Task ExecuteChangeBasemapCommand()
         {
             string action = await Application.Current.MainPage.DisplayActionSheet("Choose Base Map", "Cancel", null, "Open Street Map", "Google Aerial", "USGS Topo");
+            if (action == null || action == "Cancel") { return; }
             var layer = MapControl.Map.Layers.FirstOrDefault(l => l.Name.StartsWith("Basemap:"));
             if (layer.Name != "Basemap:" + action)
             {
@@ -767,7 +770,7 @@ namespace NordaVio.Mobile.ViewModels
             style.Fill = new Mapsui.Styles.Brush(Mapsui.Styles.Color.Yellow);
             RefreshLayer(features, style, "Elevation Point", true);
 
-            Distance = "Distance: " + DistanceFormat.FormatDistance(Trail.Sections[SelectedSection].Length * (elevPntIndex / 102.0),  _settingsService.UseMetricDistance);
+            Distance = "Distance: " + DistanceFormat.FormatDistance(Trail.Sections[SelectedSection].Length * (elevPntIndex / 101.0),  _settingsService.UseMetricDistance);
             Elevation = "Elevation: " + string.Format($"{Math.Round((double)Trail.Sections[SelectedSection].Geometry.Points[elevPntIndex].Z)} " + unit, 0);
             if (elevPntIndex != 0)
             {

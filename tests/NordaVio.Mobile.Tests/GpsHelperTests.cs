@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using NordaVio.Mobile.Map;
 using NordaVio.Mobile.Models;
@@ -42,6 +43,14 @@ namespace NordaVio.Mobile.Tests
             Assert.Equal(new double?[] { 0, 5, 10 }, lines.Geometries[0].Points.Select(p => p.M));
             Assert.Equal(new double?[] { 100, 110 }, lines.Geometries[1].Points.Select(p => p.M));
             Assert.Equal(10 + 10, TrailHelper.GetSeconds(lines));
+        }
+
+        [Fact]
+        public void StopPointsAroundOneLineKeepItsSrid()
+        {
+            var hex = gpsHelper.GetLineGeomFromTrackingPoints(new ObservableCollection<GPS> { At(0, 41.64), At(5, 41.641, true), At(10, 41.642, true) });
+
+            Assert.Equal(4326, new EwkbSerializer().Deserialize(new MemoryStream(Convert.FromHexString(hex))).Srid);
         }
     }
 }

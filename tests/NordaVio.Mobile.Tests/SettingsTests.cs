@@ -33,7 +33,12 @@ namespace NordaVio.Mobile.Tests
             offline.SelectedCountry = offline.Countries.Single(c => c.name == "US");
             offline.SelectedTerritory = offline.QueriedTerritories.Single(t => t.name == "Ohio");
 
-            AppFixture.Run(() => offline.DownloadTerritoryCommand.Execute(null));
+            // The user picks another territory while the first page loads.
+            AppFixture.Run(() =>
+            {
+                offline.DownloadTerritoryCommand.Execute(null);
+                offline.SelectedTerritory = offline.QueriedTerritories.Single(t => t.name == "Michigan");
+            });
 
             Assert.Equal("Finished saving 6 trails from Ohio to local storage.", offline.StatusText);
             var connection = App.spatialite.SQLiteConnection;

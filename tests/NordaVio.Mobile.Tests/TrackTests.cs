@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using HeadlessForms;
@@ -65,6 +66,20 @@ namespace NordaVio.Mobile.Tests
         }
 
         [Fact]
+        public void AFailedStartIsShownAndDoesNotTrack()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "not a position");
+            CrossGeolocator.PositionsFile = file;
+            var home = AppFixture.Home();
+
+            AppFixture.Run(() => home.trackingViewModel.StartStopTracking.Execute(null), "OK");
+
+            Assert.False(home.trackingViewModel.IsTracking);
+            CrossGeolocator.PositionsFile = null;
+        }
+
+        [Fact]
         public void ASavedTrackIsListedWithoutItsPause()
         {
             AppFixture.SignIn();
@@ -109,12 +124,23 @@ namespace NordaVio.Mobile.Tests
             var home = AppFixture.Home();
             AppFixture.Run(() => home.TabCommand.Execute("Profile"));
 
-            AppFixture.Run(() => home.TrackTappedCommand.Execute(home.SavedTracks.Single(t => t.id == track.id)));
+            // On a phone set to German, as the database writes the profile's coordinates.
+            AppFixture.Run(() =>
+            {
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                home.TrackTappedCommand.Execute(home.SavedTracks.Single(t => t.id == track.id));
+                CultureInfo.CurrentCulture = culture;
+            });
             var detail = Assert.IsType<TrackDetailViewModel>(AppFixture.TopPage.BindingContext);
             Assert.Equal(new[] { "Track Section 1 of 2", "Track Section 2 of 2" }, detail.Track.Sections.Select(s => s.Name));
             Assert.Equal(100, detail.Track.Sections[0].Geometry.Points.Count);
+            Assert.Equal(-81.409, detail.Track.Sections[0].Geometry.Points[0].X.Value, 6);
             Assert.NotEmpty(detail.Track.Sections[0].Amenities);
             Assert.Equal("Run", detail.Track.activity);
+            var basemap = detail.MapControl.Map.Layers.First();
+            AppFixture.Run(() => detail.ChangeBasemapCommand.Execute(null), "Cancel");
+            Assert.Same(basemap, detail.MapControl.Map.Layers.First());
 
             AppFixture.Run(() => detail.DeleteTrackCommand.Execute(null));
             home = Assert.IsType<HomeViewModel>(AppFixture.TopPage.BindingContext);

@@ -47,6 +47,10 @@ namespace NordaVio.Mobile.Tests
 
             AppFixture.Run(() => touch.OnTouchAction(touchGrid, new TouchActionEventArgs(1, TouchActionType.Released, new TouchTrackingPoint(0, 10), false)));
             Assert.Equal(string.Empty, detail.Elevation);
+
+            var basemap = detail.MapControl.Map.Layers.First();
+            AppFixture.Run(() => detail.ChangeBasemapCommand.Execute(null), "Cancel");
+            Assert.Same(basemap, detail.MapControl.Map.Layers.First());
         }
 
         [Theory]
