@@ -758,7 +758,7 @@ namespace NordaVio.Mobile.ViewModels
             this.RefreshLayer(elevlayer, elevstyle, "Elevation Point", true);
             Distance =
                 "Distance: " + DistanceFormat.FormatDistance(
-                    Track.Sections[SelectedSection].Length * ((pntIndex + 1) / 100d), _settingsService.UseMetricDistance);
+                    Track.Sections[SelectedSection].Length * ((pntIndex + 1d) / Track.Sections[SelectedSection].Geometry.Points.Count), _settingsService.UseMetricDistance);
             Elevation = "Elevation: " + string.Format("{0} " + unit,
                             Math.Round((double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value), 0);
             if (pntIndex != 0)
