@@ -29,171 +29,171 @@ namespace NordaVio.Mobile.Views
                 backgroundImageGrid.BackgroundColor = Color.Red;
                 var backgroundImage = new Image
                 {
-                    Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("list_background.png"),
+                    Source = "list_background.png",
                     Aspect = Aspect.AspectFill
                 };
                 backgroundImageGrid.Children.Add(backgroundImage);
                 parentGrid.Children.Add(backgroundImageGrid);
 
-                //App image grid
-                var mainAppImage = new Image();
-                mainAppImage.SetBinding(Image.SourceProperty, new Binding("id", converter: FindConverter("ImageConverter")));
-                var activityImageGrid = new ContentView
+                //Trail image
+                var trailImage = new Image();
+                trailImage.SetBinding(Image.SourceProperty, new Binding("id", converter: FindConverter("ImageConverter")));
+                var trailImageView = new ContentView
                 {
-                    Content = mainAppImage,
+                    Content = trailImage,
                 };
 
-                parentGrid.Children.Add(activityImageGrid);
+                parentGrid.Children.Add(trailImageView);
 
-                //app data grid
-                var appDataGrid = new Grid();
-                appDataGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-                appDataGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto") });
-                var overlayGrid = new Grid
+                //Trail data grid
+                var overlayGrid = new Grid();
+                overlayGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+                overlayGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                var shadeGrid = new Grid
                 {
                     BackgroundColor = Color.Black,
                     Opacity = 0.5,
                 };
-                Grid.SetRow(overlayGrid, 1);
-                appDataGrid.Children.Add(overlayGrid);
+                Grid.SetRow(shadeGrid, 1);
+                overlayGrid.Children.Add(shadeGrid);
 
-                var dataRowGrid = new Grid();
-                Grid.SetRow(dataRowGrid, 1);
+                var detailsGrid = new Grid();
+                Grid.SetRow(detailsGrid, 1);
 
-                var appDataGrid2 = new Grid();
+                var statsGrid = new Grid();
 
-                var mainDataStack = new StackLayout
+                var detailsStack = new StackLayout
                 {
                     Margin = new Thickness(5, 0, 0, 0),
                     Orientation = StackOrientation.Vertical
                 };
 
-                //Activity name
-                var appUsername = new Label
+                //Trail name
+                var nameLabel = new Label
                 {
                     TextColor = Color.White,
                     FontSize = 16,
                 };
-                appUsername.SetBinding(Label.TextProperty, "name");
-                appUsername.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
-                mainDataStack.Children.Add(appUsername);
+                nameLabel.SetBinding(Label.TextProperty, "name");
+                nameLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+                detailsStack.Children.Add(nameLabel);
 
-                var appDate = new Label
+                var locationLabel = new Label
                 {
                     TextColor = Color.White,
                     FontSize = 13,
                 };
-                appDate.SetBinding(Label.TextProperty, "location");
-                appDate.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                mainDataStack.Children.Add(appDate);
+                locationLabel.SetBinding(Label.TextProperty, "location");
+                locationLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
+                detailsStack.Children.Add(locationLabel);
 
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                appDataGrid2.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                statsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
                 var lengthContainer = new ContentView
                 {
                     Padding = new Thickness(10, 20, 10, 20),
                     Content = new Image
                     {
-                        Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("length.png"),
+                        Source = "length.png",
                         WidthRequest = 20
                     }
                 };
-                appDataGrid2.Children.Add(lengthContainer);
+                statsGrid.Children.Add(lengthContainer);
 
                 var lengthText = new Label
                 {
                     TextColor = Color.White,
-                    VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
+                    VerticalTextAlignment = TextAlignment.Center,
                     FontSize = 13
                 };
                 Grid.SetColumn(lengthText, 1);
                 lengthText.SetBinding(Label.TextProperty, "imperialLength");
                 lengthText.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                appDataGrid2.Children.Add(lengthText);
+                statsGrid.Children.Add(lengthText);
 
                 var climbContainer = new ContentView
                 {
                     Padding = new Thickness(10, 20, 10, 20),
                     Content = new Image
                     {
-                        Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("climb.png"),
+                        Source = "climb.png",
                         WidthRequest = 20
                     }
                 };
                 Grid.SetColumn(climbContainer, 2);
-                appDataGrid2.Children.Add(climbContainer);
+                statsGrid.Children.Add(climbContainer);
 
                 var climbValue = new Label
                 {
                     TextColor = Color.White,
-                    VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
+                    VerticalTextAlignment = TextAlignment.Center,
                     FontSize = 13
                 };
                 Grid.SetColumn(climbValue, 3);
                 climbValue.SetBinding(Label.TextProperty, "imperialClimb");
                 climbValue.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                appDataGrid2.Children.Add(climbValue);
+                statsGrid.Children.Add(climbValue);
 
                 var fallContainer = new ContentView
                 {
                     Padding = new Thickness(10, 20, 10, 20),
                     Content = new Image
                     {
-                        Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("fall.png"),
+                        Source = "fall.png",
                         WidthRequest = 20
                     }
                 };
                 Grid.SetColumn(fallContainer, 4);
-                appDataGrid2.Children.Add(fallContainer);
+                statsGrid.Children.Add(fallContainer);
 
                 var fallValue = new Label
                 {
                     TextColor = Color.White,
-                    VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
+                    VerticalTextAlignment = TextAlignment.Center,
                     FontSize = 13
                 };
                 Grid.SetColumn(fallValue, 5);
                 fallValue.SetBinding(Label.TextProperty, "imperialFall");
                 fallValue.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                appDataGrid2.Children.Add(fallValue);
+                statsGrid.Children.Add(fallValue);
 
                 var loopContainer = new ContentView
                 {
                     Padding = new Thickness(10, 20, 10, 20),
                     Content = new Image
                     {
-                        Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("loop.png"),
+                        Source = "loop.png",
                         WidthRequest = 20
                     }
                 };
                 Grid.SetColumn(loopContainer, 6);
-                appDataGrid2.Children.Add(loopContainer);
+                statsGrid.Children.Add(loopContainer);
 
                 var loopValue = new Label
                 {
                     TextColor = Color.White,
-                    VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center"),
+                    VerticalTextAlignment = TextAlignment.Center,
                     FontSize = 13
                 };
                 Grid.SetColumn(loopValue, 7);
                 loopValue.SetBinding(Label.TextProperty, new Binding("loop", converter: FindConverter("BoolToYesNoConverter")));
                 loopValue.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                appDataGrid2.Children.Add(loopValue);
+                statsGrid.Children.Add(loopValue);
 
-                mainDataStack.Children.Add(appDataGrid2);
+                detailsStack.Children.Add(statsGrid);
 
-                dataRowGrid.Children.Add(mainDataStack);
+                detailsGrid.Children.Add(detailsStack);
 
-                appDataGrid.Children.Add(dataRowGrid);
+                overlayGrid.Children.Add(detailsGrid);
 
-                parentGrid.Children.Add(appDataGrid);
+                parentGrid.Children.Add(overlayGrid);
 
                 cell.View = parentGrid;
 

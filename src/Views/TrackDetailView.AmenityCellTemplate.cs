@@ -5,9 +5,9 @@ namespace NordaVio.Mobile.Views
 {
     public partial class TrackDetailView : ContentPage
     {
-        private sealed partial class ap
+        private sealed partial class AmenityListTemplate
         {
-            internal sealed partial class aq
+            internal sealed partial class AmenityCellTemplate
             {
                 internal object LoadDataTemplate()
                 {

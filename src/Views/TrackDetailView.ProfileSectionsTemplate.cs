@@ -12,25 +12,25 @@ namespace NordaVio.Mobile.Views
             {
                 double fontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
 
-                Label l1 = new Label { TextColor = Color.Accent, FontSize = fontSize };
-                l1.SetBinding(Label.TextProperty, new Binding("Name"));
+                Label nameLabel = new Label { TextColor = Color.Accent, FontSize = fontSize };
+                nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
 
-                Label l2 = new Label { Text = " (", TextColor = Color.Accent, FontSize = fontSize };
+                Label openLabel = new Label { Text = " (", TextColor = Color.Accent, FontSize = fontSize };
 
-                Label l3 = new Label { TextColor = Color.Accent, FontSize = fontSize };
-                l3.SetBinding(Label.TextProperty, new Binding("ImperialLength"));
+                Label lengthLabel = new Label { TextColor = Color.Accent, FontSize = fontSize };
+                lengthLabel.SetBinding(Label.TextProperty, new Binding("ImperialLength"));
 
-                Label l4 = new Label { Text = ")", TextColor = Color.Accent, FontSize = fontSize };
+                Label closeLabel = new Label { Text = ")", TextColor = Color.Accent, FontSize = fontSize };
 
-                StackLayout s1 = new StackLayout { Orientation = StackOrientation.Horizontal };
-                s1.Children.Add(l1);
-                s1.Children.Add(l2);
-                s1.Children.Add(l3);
-                s1.Children.Add(l4);
+                StackLayout headerLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+                headerLayout.Children.Add(nameLabel);
+                headerLayout.Children.Add(openLabel);
+                headerLayout.Children.Add(lengthLabel);
+                headerLayout.Children.Add(closeLabel);
 
-                StackLayout s2 = new StackLayout();
-                s2.Children.Add(s1);
-                return s2;
+                StackLayout sectionLayout = new StackLayout();
+                sectionLayout.Children.Add(headerLayout);
+                return sectionLayout;
             }
         }
     }

@@ -107,7 +107,7 @@ namespace NordaVio.Mobile.Views
 
 		private object LoadAmenityItemTemplate()
 		{
-			return new ap.aq { parentValues = new object[] { this } }.LoadDataTemplate();
+			return new AmenityListTemplate.AmenityCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 		}
 
 		private sealed class SectionsTemplate
@@ -117,9 +117,9 @@ namespace NordaVio.Mobile.Views
 			internal object LoadDataTemplate() => root.CreateAmenitiesView(AmenitiesGrid);
 		}
 
-		private sealed partial class ap
+		private sealed partial class AmenityListTemplate
 		{
-			internal sealed partial class aq
+			internal sealed partial class AmenityCellTemplate
 			{
 				internal object[] parentValues;
 			}

@@ -24,23 +24,23 @@ namespace NordaVio.Mobile.Views
 
                     item.RowDefinitions.Add(new RowDefinition
                     {
-                        Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")
+                        Height = GridLength.Auto
                     });
                     item.RowDefinitions.Add(new RowDefinition
                     {
-                        Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")
+                        Height = GridLength.Auto
                     });
                     item.RowDefinitions.Add(new RowDefinition
                     {
-                        Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")
+                        Height = GridLength.Auto
                     });
                     item.ColumnDefinitions.Add(new ColumnDefinition
                     {
-                        Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*")
+                        Width = GridLength.Star
                     });
                     item.ColumnDefinitions.Add(new ColumnDefinition
                     {
-                        Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")
+                        Width = GridLength.Auto
                     });
 
                     var descriptionLabel = new Label();
@@ -49,7 +49,7 @@ namespace NordaVio.Mobile.Views
                     descriptionLabel.LineBreakMode = LineBreakMode.NoWrap;
                     descriptionLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
                     descriptionLabel.TextColor = Color.Accent;
-                    descriptionLabel.FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium");
+                    descriptionLabel.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
                     item.Children.Add(descriptionLabel);
 
                     var stationRow = new StackLayout { Orientation = StackOrientation.Horizontal };
@@ -128,7 +128,7 @@ namespace NordaVio.Mobile.Views
                     var iconHolder = new ContentView { Padding = new Thickness(0.0, 4.0, 4.0, 4.0) };
                     var directionsIcon = new Image
                     {
-                        Source = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("directions.png"),
+                        Source = "directions.png",
                         HeightRequest = 32.0
                     };
                     iconHolder.Content = directionsIcon;
