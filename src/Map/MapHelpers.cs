@@ -193,7 +193,7 @@ namespace NordaVio.Mobile.Map
             var points = new ObservableCollection<Mapsui.Geometries.Point>();
             foreach (var point in lineString.Points)
             {
-                points.Add(SphericalMercator.FromLonLat((double)point.X.Value, (double)point.Y.Value));
+                points.Add(SphericalMercator.FromLonLat(point.X.Value, point.Y.Value));
             }
 
             return new Mapsui.Geometries.LineString(points);

@@ -57,34 +57,35 @@ namespace NordaVio.Mobile.ViewModels
             try
             {
                 IsBusy = true;
-                Title = ((SavedTracks)navigationData).name;
+                var savedTrack = (SavedTracks)navigationData;
+                Title = savedTrack.name;
                 this.Track = new TrackDetail()
                 {
-                    activity = ((SavedTracks)navigationData).activity,
-                    endtime = ((SavedTracks)navigationData).endtime,
-                    geom = ((SavedTracks)navigationData).geom,
-                    id = ((SavedTracks)navigationData).id,
-                    name = ((SavedTracks)navigationData).name,
-                    notes = ((SavedTracks)navigationData).notes,
-                    shared = ((SavedTracks)navigationData).shared,
-                    starttime = ((SavedTracks)navigationData).starttime,
-                    trailid = ((SavedTracks)navigationData).trailid,
-                    TrailName = ((SavedTracks)navigationData).TrailName,
-                    userid = ((SavedTracks)navigationData).userid,
-                    geomWKX = ((SavedTracks)navigationData).geomWKX,
-                    imperialLength = ((SavedTracks)navigationData).imperialLength,
-                    Time = ((SavedTracks)navigationData).Time,
-                    imperialClimb = ((SavedTracks)navigationData).imperialClimb,
-                    imperialFall = ((SavedTracks)navigationData).imperialFall,
+                    activity = savedTrack.activity,
+                    endtime = savedTrack.endtime,
+                    geom = savedTrack.geom,
+                    id = savedTrack.id,
+                    name = savedTrack.name,
+                    notes = savedTrack.notes,
+                    shared = savedTrack.shared,
+                    starttime = savedTrack.starttime,
+                    trailid = savedTrack.trailid,
+                    TrailName = savedTrack.TrailName,
+                    userid = savedTrack.userid,
+                    geomWKX = savedTrack.geomWKX,
+                    imperialLength = savedTrack.imperialLength,
+                    Time = savedTrack.Time,
+                    imperialClimb = savedTrack.imperialClimb,
+                    imperialFall = savedTrack.imperialFall,
                     imperialMaxElevation = TrailHelper.GetImperialMaxElevation(
-                        ((SavedTracks)navigationData).geomWKX),
+                        savedTrack.geomWKX),
                     imperialMinElevation = TrailHelper.GetImperialMinElevation(
-                        ((SavedTracks)navigationData).geomWKX),
-                    imperialPace = TrailHelper.GetImperialPace(((SavedTracks)navigationData).imperialLength,
-                        ((SavedTracks)navigationData).Time),
+                        savedTrack.geomWKX),
+                    imperialPace = TrailHelper.GetImperialPace(savedTrack.imperialLength,
+                        savedTrack.Time),
                     geom_4d = TrailHelper.GetWkxGeomWebMercator(
-                        ((SavedTracks)navigationData).geom, true),
-                    Feature = TrailHelper.LoadTrail(((SavedTracks)navigationData).geom),
+                        savedTrack.geom, true),
+                    Feature = TrailHelper.LoadTrail(savedTrack.geom),
                     Sections = new List<Section>()
                 };
 
@@ -406,7 +407,7 @@ namespace NordaVio.Mobile.ViewModels
                     MapsuiGeom = lineListMapsui[lineListWorkingChart.IndexOf(section)],
                     Name = $"Track Section {idx} of {lineListWorkingChart.Count}",
                     TotalSections = lineListWorkingChart.Count,
-                    Length = (double)lineList4d[lineListWorkingChart.IndexOf(section)].Points[lineList4d[lineListWorkingChart.IndexOf(section)].Points.Count - 1].M.Value,
+                    Length = lineList4d[lineListWorkingChart.IndexOf(section)].Points[lineList4d[lineListWorkingChart.IndexOf(section)].Points.Count - 1].M.Value,
                     LeftArrow = left,
                     RightArrow = right
                 };
@@ -419,8 +420,7 @@ namespace NordaVio.Mobile.ViewModels
             var amenityDataStore = new AmenitiesDataStore();
             var amenities = new List<Amenity>(
                 await amenityDataStore.GetTrackAmenitiesAsync(id, sec.Id));
-            var amenityList = GetStationOffset(amenities, sec.geom_4d);
-            return amenityList;
+            return GetStationOffset(amenities, sec.geom_4d);
         }
 
         private List<Amenity> GetStationOffset(List<Amenity> amenities, Wkx.LineString section)
@@ -432,43 +432,43 @@ namespace NordaVio.Mobile.ViewModels
                     var info = this.GetStationOffsetDistances(
                         ((LineString)((Polygon)amenity.Feature.Geometry).ExteriorRing).Vertices, section.Points);
                     amenity.station = info.Station;
-                    amenity.stationDistance = (double)info.MinSectionPnt.M.Value;
+                    amenity.stationDistance = info.MinSectionPnt.M.Value;
                     amenity.offset = info.Offset;
                     amenity.NearestPnt =
-                        new Point { X = (double)info.MinSectionPnt.X.Value, Y = (double)info.MinSectionPnt.Y.Value };
+                        new Point { X = info.MinSectionPnt.X.Value, Y = info.MinSectionPnt.Y.Value };
                 }
                 else if (amenity.Feature.Geometry.GetType() == typeof(MultiPolygon))
                 {
                     var minDistance = 9999999999.99;
-                    foreach (var pnts in ((MultiPolygon)amenity.Feature.Geometry).Polygons)
+                    foreach (var polygon in ((MultiPolygon)amenity.Feature.Geometry).Polygons)
                     {
                         var info = this.GetStationOffsetDistances(
-                            ((LineString)pnts.ExteriorRing).Vertices, section.Points);
+                            ((LineString)polygon.ExteriorRing).Vertices, section.Points);
                         if (minDistance > info.NewDistance)
                         {
                             amenity.station = info.Station;
-                            amenity.stationDistance = (double)info.MinSectionPnt.M.Value;
+                            amenity.stationDistance = info.MinSectionPnt.M.Value;
                             amenity.offset = info.Offset;
                             minDistance = info.NewDistance;
                             amenity.NearestPnt =
-                                new Point { X = (double)info.MinSectionPnt.X.Value, Y = (double)info.MinSectionPnt.Y.Value };
+                                new Point { X = info.MinSectionPnt.X.Value, Y = info.MinSectionPnt.Y.Value };
                         }
                     }
                 }
                 else if (amenity.Feature.Geometry.GetType() == typeof(MultiLineString))
                 {
                     var minDistance = 9999999999.99;
-                    foreach (var pnts in ((MultiLineString)amenity.Feature.Geometry).LineStrings)
+                    foreach (var line in ((MultiLineString)amenity.Feature.Geometry).LineStrings)
                     {
                         var info = this.GetStationOffsetDistances(
-                            pnts.Vertices, section.Points);
+                            line.Vertices, section.Points);
                         if (minDistance > info.NewDistance)
                         {
                             amenity.station = info.Station;
-                            amenity.stationDistance = (double)info.MinSectionPnt.M.Value;
+                            amenity.stationDistance = info.MinSectionPnt.M.Value;
                             amenity.offset = info.Offset;
                             amenity.NearestPnt =
-                                new Point { X = (double)info.MinSectionPnt.X.Value, Y = (double)info.MinSectionPnt.Y.Value };
+                                new Point { X = info.MinSectionPnt.X.Value, Y = info.MinSectionPnt.Y.Value };
                             minDistance = info.NewDistance;
                         }
                     }
@@ -478,19 +478,19 @@ namespace NordaVio.Mobile.ViewModels
                     var info = this.GetStationOffsetDistances(
                         ((LineString)amenity.Feature.Geometry).Vertices, section.Points);
                     amenity.station = info.Station;
-                    amenity.stationDistance = (double)info.MinSectionPnt.M.Value;
+                    amenity.stationDistance = info.MinSectionPnt.M.Value;
                     amenity.offset = info.Offset;
                     amenity.NearestPnt =
-                        new Point { X = (double)info.MinSectionPnt.X.Value, Y = (double)info.MinSectionPnt.Y.Value };
+                        new Point { X = info.MinSectionPnt.X.Value, Y = info.MinSectionPnt.Y.Value };
                 }
                 else
                 {
                     var info = this.GetStationOffsetDistances(new List<Point> { (Point)amenity.Feature.Geometry }, section.Points);
                     amenity.station = info.Station;
-                    amenity.stationDistance = (double)info.MinSectionPnt.M.Value;
+                    amenity.stationDistance = info.MinSectionPnt.M.Value;
                     amenity.offset = info.Offset;
                     amenity.NearestPnt =
-                        new Point { X = (double)info.MinSectionPnt.X.Value, Y = (double)info.MinSectionPnt.Y.Value };
+                        new Point { X = info.MinSectionPnt.X.Value, Y = info.MinSectionPnt.Y.Value };
                 }
             }
 
@@ -515,7 +515,7 @@ namespace NordaVio.Mobile.ViewModels
             {
                 foreach (var sectionPnt in points)
                 {
-                    var newDistance = Math.Sqrt(Math.Pow((double)sectionPnt.X.Value - trackPnt.X, 2) + Math.Pow((double)sectionPnt.Y.Value - trackPnt.Y, 2));
+                    var newDistance = Math.Sqrt(Math.Pow(sectionPnt.X.Value - trackPnt.X, 2) + Math.Pow(sectionPnt.Y.Value - trackPnt.Y, 2));
                     if (newDistance < distance)
                     {
                         distance = newDistance;
@@ -526,11 +526,11 @@ namespace NordaVio.Mobile.ViewModels
             }
 
             var offset = SphericalMercator.ToLonLat(minTrackPnt.X, minTrackPnt.Y);
-            var stationPnt = SphericalMercator.ToLonLat((double)minSectionPnt.X.Value, (double)minSectionPnt.Y.Value);
+            var stationPnt = SphericalMercator.ToLonLat(minSectionPnt.X.Value, minSectionPnt.Y.Value);
             var newOffsetDistance = DistanceUtils.HaversineDistance(offset.Y, offset.X, stationPnt.Y, stationPnt.X);
             var newOffset = DistanceFormat.FormatDistance(newOffsetDistance, this._settingsService.UseMetricDistance);
 
-            var newStationDistance = DistanceFormat.FormatDistance((double)minSectionPnt.M.Value, this._settingsService.UseMetricDistance);
+            var newStationDistance = DistanceFormat.FormatDistance(minSectionPnt.M.Value, this._settingsService.UseMetricDistance);
 
 
             return new NearstPntInfo { Station = newStationDistance, Offset = newOffset, NewDistance = newOffsetDistance, MinSectionPnt = minSectionPnt };
@@ -729,7 +729,7 @@ namespace NordaVio.Mobile.ViewModels
                 newlayer.Name = layerName;
                 foreach (var f in features)
                 {
-                    newlayer.Add((IFeature)f);
+                    newlayer.Add(f);
                 }
 
                 MapControl.Map.Layers.Add(newlayer);
@@ -745,8 +745,8 @@ namespace NordaVio.Mobile.ViewModels
             }
 
             var point = CreateElevPntFeature(
-                (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].X.Value,
-                (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].Y.Value);
+                Track.Sections[SelectedSection].Geometry.Points[pntIndex].X.Value,
+                Track.Sections[SelectedSection].Geometry.Points[pntIndex].Y.Value);
             var elevlayer = new ObservableCollection<IFeature>();
             elevlayer.Add(point);
             var elevstyle = new SymbolStyle
@@ -760,13 +760,13 @@ namespace NordaVio.Mobile.ViewModels
                 "Distance: " + DistanceFormat.FormatDistance(
                     Track.Sections[SelectedSection].Length * ((pntIndex + 1d) / Track.Sections[SelectedSection].Geometry.Points.Count), _settingsService.UseMetricDistance);
             Elevation = "Elevation: " + string.Format("{0} " + unit,
-                            Math.Round((double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value), 0);
+                            Math.Round(Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value), 0);
             if (pntIndex != 0)
             {
-                var distanceDiffv = (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value -
-                                    (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex - 1].Z.Value;
-                var distanceDiffh = (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex].M.Value -
-                                    (double)Track.Sections[SelectedSection].Geometry.Points[pntIndex - 1].M.Value;
+                var distanceDiffv = Track.Sections[SelectedSection].Geometry.Points[pntIndex].Z.Value -
+                                    Track.Sections[SelectedSection].Geometry.Points[pntIndex - 1].Z.Value;
+                var distanceDiffh = Track.Sections[SelectedSection].Geometry.Points[pntIndex].M.Value -
+                                    Track.Sections[SelectedSection].Geometry.Points[pntIndex - 1].M.Value;
                 var currentSlope = distanceDiffv / distanceDiffh * 100;
                 Slope = string.Format("Slope: {0}%", Math.Round(currentSlope, 2));
             }
@@ -801,7 +801,7 @@ namespace NordaVio.Mobile.ViewModels
 
         private static Feature CreateElevPntFeature(double x, double y)
         {
-            var geom = SphericalMercator.FromLonLat((double)x, (double)y);
+            var geom = SphericalMercator.FromLonLat(x, y);
             return new Feature
             {
                 Geometry = new Point(geom.X, geom.Y),
