@@ -147,19 +147,19 @@ namespace NordaVio.Mobile.Map
                 double max = double.MinValue;
                 foreach (LineString geom in (wkxGeom as MultiLineString).Geometries)
                 {
-                    double? zMinElev = geom.Points.Max(s => s.Z);
-                    if (max < Convert.ToDouble(zMinElev))
+                    double? zMaxElev = geom.Points.Max(s => s.Z);
+                    if (max < Convert.ToDouble(zMaxElev))
                     {
-                        max = Convert.ToDouble(zMinElev);
+                        max = Convert.ToDouble(zMaxElev);
                     }
                 }
                 return string.Format("{0} feet", Math.Round(max * 3.281, 0));
             }
             else
             {
-                double? zMinElev = Convert.ToDouble((wkxGeom as LineString).Points.Max(s => s.Z));
+                double? zMaxElev = Convert.ToDouble((wkxGeom as LineString).Points.Max(s => s.Z));
 
-                return string.Format("{0} feet", Math.Round(zMinElev.Value * 3.281, 0));
+                return string.Format("{0} feet", Math.Round(zMaxElev.Value * 3.281, 0));
             }
         }
 
@@ -209,7 +209,7 @@ namespace NordaVio.Mobile.Map
         /// </summary>
         internal static string GetImperialFall(Geometry wkxGeom)
         {
-            double climb = 0f;
+            double fall = 0f;
             if (wkxGeom.GetType() == typeof(MultiLineString))
             {
                 foreach (LineString geom in (wkxGeom as MultiLineString).Geometries)
@@ -217,10 +217,10 @@ namespace NordaVio.Mobile.Map
                     double? lastz = geom.Points[0].Z;
                     foreach (Point p in geom.Points.Skip(1))
                     {
-                        double rise = lastz.Value - p.Z.Value;
-                        if (rise > 0)
+                        double drop = lastz.Value - p.Z.Value;
+                        if (drop > 0)
                         {
-                            climb += rise;
+                            fall += drop;
                         }
                         lastz = p.Z.Value;
                     }
@@ -231,15 +231,15 @@ namespace NordaVio.Mobile.Map
                 double? lastz = (wkxGeom as LineString).Points[0].Z;
                 foreach (Point p in (wkxGeom as LineString).Points.Skip(1))
                 {
-                    double rise = lastz.Value - p.Z.Value;
-                    if (rise > 0)
+                    double drop = lastz.Value - p.Z.Value;
+                    if (drop > 0)
                     {
-                        climb += rise;
+                        fall += drop;
                     }
                     lastz = p.Z.Value;
                 }
             }
-            return string.Format("{0} feet", Math.Round(climb * 3.281, 0));
+            return string.Format("{0} feet", Math.Round(fall * 3.281, 0));
         }
 
         /// <summary>

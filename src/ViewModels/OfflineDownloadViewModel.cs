@@ -234,19 +234,19 @@ namespace NordaVio.Mobile.ViewModels
                 {
 
                     var TerritoryTrails = new ObservableCollection<OfflineTrailsDB>();
-                    var ot = new OfflineTrailsDataStore();
+                    var offlineTrailsDataStore = new OfflineTrailsDataStore();
 
                     int offset = 0;
                     int amtReturned = 250;
 
                     while (amtReturned == 250)
                     {
-                        var n = new ObservableCollection<OfflineTrailsDB>(await ot.GetItemsAsync(territory.name, offset));
-                        amtReturned = n.Count();
+                        var page = new ObservableCollection<OfflineTrailsDB>(await offlineTrailsDataStore.GetItemsAsync(territory.name, offset));
+                        amtReturned = page.Count();
                         offset += 250;
-                        foreach (var n2 in n)
+                        foreach (var trail in page)
                         {
-                            TerritoryTrails.Add(n2);
+                            TerritoryTrails.Add(trail);
                         }
 
                         StatusText = $"{TerritoryTrails.Count} trails downloaded so far.";
